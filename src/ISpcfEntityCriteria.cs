@@ -1,7 +1,6 @@
 namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 {
 	using Intuit.Jalrato.Foundations.Portability;
-	using Intuit.Jalrato.Foundations.Portability.Cls;
 	using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;
 	using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Query;
 

@@ -9,7 +9,6 @@ using Intuit.Jalrato.Foundations.Portability.Reflect;
 
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Exception;
-using Intuit.Jalrato.Foundations.Primary;
 
 #pragma warning disable 1591
 

@@ -5,7 +5,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
     using Intuit.Jalrato.Foundations.Portability;
     using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Exception;
     using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Query;
-    using SpcfClientTraceUtil = Intuit.Jalrato.Foundations.Portability.SpcfClientTraceUtil<Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfBasicDynamicPropertyId>;
 
     #region SpcfBasicDynamicPropertyId
     /// <summary>

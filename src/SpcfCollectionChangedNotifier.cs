@@ -3,7 +3,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
     using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;
 
   
-    using SpcfClientTraceUtil = Intuit.Jalrato.Foundations.Portability.SpcfClientTraceUtil<Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfCollectionChangedNotifier>;
     
     #region SpcfCollectionChangedNotifier
     /// <summary>

@@ -1,7 +1,6 @@
 namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 {
     using System;
-    using SpcfClientTraceUtil = Intuit.Jalrato.Foundations.Portability.SpcfClientTraceUtil<Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfCustomFieldId>;
 
     #region SpcfCustomFieldId
     /// <summary>

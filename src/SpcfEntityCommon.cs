@@ -9,7 +9,6 @@ using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Exception;
 using static Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfEntity;
-using static Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfEntityDataTypes;
 using static Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfEntityEnumerations;
 using static Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfEntityNamesAndTypes;
 

@@ -6,7 +6,6 @@ using Intuit.Jalrato.Foundations.Portability;
 using Intuit.Jalrato.Foundations.Portability.Collections;
 using Intuit.Jalrato.Foundations.Portability.Reflect;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util;
-using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Cache;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Exception;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Query;
 namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {

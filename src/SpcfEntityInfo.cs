@@ -3,7 +3,6 @@ using cs = System;
 using Intuit.Jalrato.Foundations.Portability;
 using Intuit.Jalrato.Foundations.Portability.Collections;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util;
-using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Cache;
 namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 	/**
 	 * <p> Exposes the internal state of an Entity for inspecting whether

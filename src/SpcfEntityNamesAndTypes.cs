@@ -4,7 +4,6 @@ using Intuit.Jalrato.Foundations.Portability.Reflect;
 using Intuit.Jalrato.Foundations.Portability.Text;
 using Intuit.Jalrato.Foundations.Portability.Text.RegularExpressions;
 using Intuit.Jalrato.Foundations.Portability.Util;
-using Intuit.Jalrato.Foundations.Primary;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Exception;
 

@@ -6,7 +6,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
     using Intuit.Jalrato.Foundations.Portability.Reflect;
     using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util;
     using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Exception;
-    using Intuit.Jalrato.Foundations.Primary;
     
     /// <summary>
     ///   ID of an extension property.

@@ -1,7 +1,6 @@
 using System;
 using Intuit.Jalrato.Foundations.Portability;
 using Intuit.Jalrato.Foundations.Portability.Collections;
-using Intuit.Jalrato.Foundations.Primary.ExceptionHandling;
 using Intuit.Jalrato.Foundations.Primary.Logging;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;
 

@@ -1,16 +1,10 @@
 using System;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;
-using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.PersistableConcept;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Exception;
-using Intuit.Jalrato.Foundations.Primary;
-using Intuit.Jalrato.Foundations.Primary.Util;
 using Intuit.Jalrato.Foundations.Primary.Logging;
-using Intuit.Jalrato.Foundations.Primary.Constants;
 using Intuit.Jalrato.Foundations.Portability;
 using Intuit.Jalrato.Foundations.Portability.Collections;
-using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Metadata;
 using System.Xml.Serialization;
-using Intuit.Jalrato.Foundations.Primary.Security;
 
 namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 {

@@ -4,7 +4,6 @@ using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;
 using Intuit.Jalrato.Foundations.Portability.Collections;
 using Intuit.Jalrato.Foundations.Portability;
 using Intuit.Jalrato.Foundations.Primary.Logging;
-using Intuit.Jalrato.Foundations.Primary.ExceptionHandling;
 
 namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 {

@@ -241,6 +241,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             }
         }
 
+        protected void LogError(string message)
+        {
+            LogError(message, null);
+        }
+
         protected virtual void LogError(string message, Exception e)
         {
             RegisterError();
@@ -671,11 +676,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal SpcfDynamicEntityType GetCustomizingType(SpcfAbstractEntityType customizedEntityType)
         {
             return mEntityTypesToCustomizingTypes.GetItem(customizedEntityType);
-        }
-
-        internal enum SpcfMetadataKind
-        {
-            GlobalStatic, GlobalDynamic, RealmScopedDynamic
         }
 
     }

@@ -2,7 +2,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 {
 	using System;
 	using Intuit.Jalrato.Foundations.Portability;
-	using Intuit.Jalrato.Foundations.Portability.Cls;
 	using Intuit.Jalrato.Foundations.Portability.Collections;
 	using Intuit.Jalrato.Foundations.Portability.Util;
 	using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;

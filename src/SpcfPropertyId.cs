@@ -2,10 +2,8 @@ using System;
 
 using Intuit.Jalrato.Foundations.Portability;
 using Intuit.Jalrato.Foundations.Portability.Util;
-using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Persistence;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Exception;
-using SpcfLog = Intuit.Jalrato.Foundations.Primary.Logging.SpcfLog;
 
 namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 {
