@@ -132,6 +132,15 @@ public sealed class EntityHelper
       }
 
     /// <summary>
+    /// Installs the bridge through which entities and the static lookups reach the metadata;
+    /// a later call replaces it.
+    /// </summary>
+    public static void InitializeMetadataAccessDelegate(SpcfMetadataAccessBridge metadataAccessDelegate)
+      {
+        SpcfEntity.InitializeMetadataAccessDelegate(metadataAccessDelegate);
+      }
+
+    /// <summary>
     /// Only this entity's flag changes; the shared delegate set above is left untouched.
     /// </summary>
     public static void SetExecuteDelegatedPropertyLogic(SpcfEntity entity, bool setting)
@@ -224,6 +233,66 @@ public sealed class EntityHelper
         det.PersistentDynamicPropertyDefinitions = dynamicPropertyDefinitions;
       }
 
+
+    public static void AddPropertyDefinitionsWithoutUpdate(
+      SpcfEntityType et,
+      ISpcfDataSet<SpcfPropertyDefinition> propertyDefinitions)
+      {
+        // As for dynamic types: each definition is pointed back at its type, then the caller's
+        // set is attached itself.
+        ISpcfIterator<SpcfPropertyDefinition> iterator = propertyDefinitions.Iterator;
+        while (iterator.HasNext())
+          {
+            iterator.Next().DefiningEntityType = et;
+          }
+        et.PersistentPropertyDefinitions = propertyDefinitions;
+      }
+
+    /// <summary>
+    /// A static type as a loader reads it from the store: a null specializes string is only
+    /// right for the root entity type, and a non-null extends string makes an extension.
+    /// </summary>
+    public static SpcfEntityType CreateEntityType(String typeString,
+      String specializesTypeString, String extendsTypeString, bool allowSpecialization,
+      bool allowExtension, bool allowDynamicSpecialization, bool allowCustomization)
+      {
+        SpcfEntityType entityType = new SpcfEntityType();
+        entityType.TypeString = typeString;
+        entityType.SpecializesTypeString = specializesTypeString;
+        entityType.ExtendsTypeString = extendsTypeString;
+        entityType.AllowSpecialization = allowSpecialization;
+        entityType.AllowExtension = allowExtension;
+        entityType.AllowDynamicSpecialization = allowDynamicSpecialization;
+        entityType.AllowCustomization = allowCustomization;
+
+        return entityType;
+      }
+
+    /// <summary>
+    /// A static, non-relation property definition; its Name must match a Property ID of the
+    /// type's class.
+    /// </summary>
+    public static SpcfPropertyDefinition CreatePropertyDefinition(
+      String name, String typeString, bool required, bool calculated,
+      bool persistent, int length, String regularExpression, String minimumValue,
+      String maximumValue, int scale, int precision, String calculation)
+      {
+        SpcfPropertyDefinition propertyDefinition = new SpcfPropertyDefinition();
+        propertyDefinition.Name = name;
+        propertyDefinition.TypeString = typeString;
+        propertyDefinition.Required = required;
+        propertyDefinition.Calculated = calculated;
+        propertyDefinition.Persistent = persistent;
+        propertyDefinition.Length = length;
+        propertyDefinition.RegularExpression = regularExpression;
+        propertyDefinition.MinimumValue = minimumValue;
+        propertyDefinition.MaximumValue = maximumValue;
+        propertyDefinition.Scale = scale;
+        propertyDefinition.Precision = precision;
+        propertyDefinition.Calculation = calculation;
+
+        return propertyDefinition;
+      }
 
     /// <summary>
     /// Every relation-only field is forced empty below, so a definition built here is never

@@ -3,7 +3,7 @@ using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Exception;
 using Xunit;
 
-namespace Foundations.Entity.Tests
+namespace Acme.Shop
 {
     public class NamesAndTypesTests
     {

@@ -1,0 +1,110 @@
+using System;
+using Intuit.Jalrato.Foundations.Portability;
+using Intuit.Jalrato.Foundations.Portability.Collections;
+using Intuit.Jalrato.Foundations.Primary.Logging;
+using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity;
+using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util.Collection;
+using Xunit;
+
+// The metadata bridge and the property IDs' bindings are process-wide.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Acme.Shop
+{
+    public class Widget : SpcfEntity
+    {
+        public const string TypeString = "AssemblyName=Acme.Shop, ModelNamespace=Acme, ModelName=Shop, TypeNamespace=, TypeName=Widget";
+
+        public sealed class WidgetPropertyId : SpcfPropertyId
+        {
+            public static readonly WidgetPropertyId Name = new WidgetPropertyId("Name", null);
+            public static readonly WidgetPropertyId Count = new WidgetPropertyId("Count", 0);
+
+            private readonly object mDefaultValue;
+
+            private WidgetPropertyId(string name, object defaultValue) : base(typeof(Widget), name)
+            {
+                mDefaultValue = defaultValue;
+            }
+
+            public override object DefaultValue { get { return mDefaultValue; } }
+        }
+    }
+
+    class Retrieval : ISpcfMetadataRetrieval
+    {
+        public SpcfArrayList<SpcfDynamicEntityType> RealmTypes = new SpcfArrayList<SpcfDynamicEntityType>();
+        public int Loads;
+
+        public SpcfDynamicEntityType GetDynamicEntityTypeForUpdate(SpcfUniqueId id) { return null; }
+        public SpcfList<SpcfEntityType> StaticEntityTypesFromPersistence { get { return new SpcfArrayList<SpcfEntityType>(); } }
+        public SpcfList<SpcfDynamicEntityType> DynamicEntityTypesFromPersistence { get { Loads++; return RealmTypes; } }
+    }
+
+    class ProxyInfo : ISpcfProxyInfo
+    {
+        public Type GetActualType(object obj) { return obj.GetType(); }
+        public object GetActualObject(object obj) { return obj; }
+        public bool IsInitialized(object obj) { return true; }
+        public bool IsLazyInitializationException(Exception e) { return false; }
+    }
+
+    /// <summary>
+    /// Builds the caller's saved static types, initializes the metadata once for the process and
+    /// installs the bridge, the way a program sets the library going.
+    /// </summary>
+    static class Metadata
+    {
+        public static readonly Retrieval Retrieval = new Retrieval();
+        private static readonly Lazy<SpcfMetadataInitializer> sInitializer = new Lazy<SpcfMetadataInitializer>(Start);
+
+        public static SpcfMetadataInitializer Initializer { get { return sInitializer.Value; } }
+
+        public static T Saved<T>(T entity) where T : SpcfEntity
+        {
+            EntityHelper.SetId(entity, SpcfUniqueId.GenerateRandomUniqueId());
+            EntityHelper.SetVersion(entity, 0);
+            return entity;
+        }
+
+        public static SpcfEntityType Type(SpcfEntityType type, params SpcfPropertyDefinition[] definitions)
+        {
+            ISpcfDataSet<SpcfPropertyDefinition> set = SpcfDataSetFactory.CreateInstance<SpcfPropertyDefinition>();
+            foreach (SpcfPropertyDefinition definition in definitions)
+                set.Add(Saved(definition));
+            EntityHelper.AddPropertyDefinitionsWithoutUpdate(type, set);
+            return Saved(type);
+        }
+
+        public static SpcfPropertyDefinition Property(string name, string typeString, int length = 0, string minimum = null, string maximum = null)
+        {
+            return EntityHelper.CreatePropertyDefinition(name, typeString, false, false, true, length, null, minimum, maximum, 0, 0, null);
+        }
+
+        public static SpcfArrayList<SpcfEntityType> StaticTypes()
+        {
+            SpcfArrayList<SpcfEntityType> types = new SpcfArrayList<SpcfEntityType>();
+            types.Add(Type(EntityHelper.CreateEntityType(SpcfEntityNamesAndTypes.EntityTypeString, null, null, true, false, true, false),
+                Property("CreatedDate", "Date"), Property("CreatorId", "String", 64), Property("Id", "UniqueId"),
+                Property("ModifiedDate", "Date"), Property("ModifierId", "String", 64), Property("RealmId", "Long"),
+                Property("Version", "Long")));
+            types.Add(Type(EntityHelper.CreateEntityType(Widget.TypeString, SpcfEntityNamesAndTypes.EntityTypeString, null, false, true, true, false),
+                Property("Name", "String", 10), Property("Count", "Integer", 0, "0", "100")));
+            return types;
+        }
+
+        public static SpcfMetadataInitializer NewInitializer(SpcfArrayList<SpcfEntityType> types, bool commitPropertyIds)
+        {
+            return new SpcfMetadataInitializer(new SpcfLogger("Tests", false), types, new SpcfArrayList<SpcfDynamicEntityType>(),
+                null, null, null, commitPropertyIds, null, 600000, 10, false);
+        }
+
+        private static SpcfMetadataInitializer Start()
+        {
+            SpcfMetadataInitializer initializer = NewInitializer(StaticTypes(), true);
+            initializer.Initialize();
+            EntityHelper.InitializeMetadataAccessDelegate(new SpcfMetadataAccessBridge(initializer, Retrieval, new ProxyInfo()));
+            return initializer;
+        }
+    }
+}
