@@ -65,7 +65,7 @@ namespace Example.Shop
 
         static SpcfPropertyDefinition Property(string name, string typeString, int length)
         {
-            return EntityHelper.CreatePropertyDefinition(name, typeString, false, false, true, length, null, null, null, 0, 0, null);
+            return EntityHelper.CreatePropertyDefinition(name, typeString, null, false, false, true, length, null, null, null, 0, 0, null);
         }
 
         static void Main()

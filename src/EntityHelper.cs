@@ -270,16 +270,19 @@ public sealed class EntityHelper
 
     /// <summary>
     /// A static, non-relation property definition; its Name must match a Property ID of the
-    /// type's class.
+    /// type's class. An extension's link to the type it extends has the extended type string
+    /// and the model-element type SpcfAbstractPropertyDefinition.DataEntityModelElement; other
+    /// definitions leave the model-element type null.
     /// </summary>
     public static SpcfPropertyDefinition CreatePropertyDefinition(
-      String name, String typeString, bool required, bool calculated,
+      String name, String typeString, String modelElementType, bool required, bool calculated,
       bool persistent, int length, String regularExpression, String minimumValue,
       String maximumValue, int scale, int precision, String calculation)
       {
         SpcfPropertyDefinition propertyDefinition = new SpcfPropertyDefinition();
         propertyDefinition.Name = name;
         propertyDefinition.TypeString = typeString;
+        propertyDefinition.ModelElementType = modelElementType;
         propertyDefinition.Required = required;
         propertyDefinition.Calculated = calculated;
         propertyDefinition.Persistent = persistent;

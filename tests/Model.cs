@@ -31,6 +31,27 @@ namespace Acme.Shop
         }
     }
 
+    /// <summary>An extension of Widget, created on demand by Widget.GetExtension.</summary>
+    public class WidgetTax : SpcfEntity
+    {
+        public const string TypeString = "AssemblyName=Acme.Shop, ModelNamespace=Acme, ModelName=Shop, TypeNamespace=, TypeName=WidgetTax";
+
+        public sealed class WidgetTaxPropertyId : SpcfPropertyId
+        {
+            public static readonly WidgetTaxPropertyId Rate = new WidgetTaxPropertyId("Rate", 0.0);
+            public static readonly WidgetTaxPropertyId Widget = new WidgetTaxPropertyId("Widget", null);
+
+            private readonly object mDefaultValue;
+
+            private WidgetTaxPropertyId(string name, object defaultValue) : base(typeof(WidgetTax), name)
+            {
+                mDefaultValue = defaultValue;
+            }
+
+            public override object DefaultValue { get { return mDefaultValue; } }
+        }
+    }
+
     class Retrieval : ISpcfMetadataRetrieval
     {
         public SpcfArrayList<SpcfDynamicEntityType> RealmTypes = new SpcfArrayList<SpcfDynamicEntityType>();
@@ -76,9 +97,9 @@ namespace Acme.Shop
             return Saved(type);
         }
 
-        public static SpcfPropertyDefinition Property(string name, string typeString, int length = 0, string minimum = null, string maximum = null)
+        public static SpcfPropertyDefinition Property(string name, string typeString, int length = 0, string minimum = null, string maximum = null, string modelElementType = null)
         {
-            return EntityHelper.CreatePropertyDefinition(name, typeString, false, false, true, length, null, minimum, maximum, 0, 0, null);
+            return EntityHelper.CreatePropertyDefinition(name, typeString, modelElementType, false, false, true, length, null, minimum, maximum, 0, 0, null);
         }
 
         public static SpcfArrayList<SpcfEntityType> StaticTypes()
@@ -90,6 +111,8 @@ namespace Acme.Shop
                 Property("Version", "Long")));
             types.Add(Type(EntityHelper.CreateEntityType(Widget.TypeString, SpcfEntityNamesAndTypes.EntityTypeString, null, false, true, true, false),
                 Property("Name", "String", 10), Property("Count", "Integer", 0, "0", "100")));
+            types.Add(Type(EntityHelper.CreateEntityType(WidgetTax.TypeString, SpcfEntityNamesAndTypes.EntityTypeString, Widget.TypeString, false, false, false, false),
+                Property("Rate", "Double"), Property("Widget", Widget.TypeString, modelElementType: SpcfAbstractPropertyDefinition.DataEntityModelElement)));
             return types;
         }
 
