@@ -298,6 +298,27 @@ public sealed class EntityHelper
       }
 
     /// <summary>
+    /// A static relation property definition, such as the composition between a metamodel type
+    /// and its property definitions; the role name is the name of the partner's definition.
+    /// </summary>
+    public static SpcfPropertyDefinition CreateRelationPropertyDefinition(
+      String name, String typeString, bool required, String modelElementType,
+      String relationType, String relationDirection, String roleName,
+      long multiplicityLowerBound, long multiplicityUpperBound)
+      {
+        SpcfPropertyDefinition propertyDefinition =
+          CreatePropertyDefinition(name, typeString, modelElementType, required, false, true,
+            0, null, null, null, 0, 0, null);
+        propertyDefinition.RelationType = relationType;
+        propertyDefinition.RelationDirection = relationDirection;
+        propertyDefinition.RoleName = roleName;
+        propertyDefinition.MultiplicityLowerBound = multiplicityLowerBound;
+        propertyDefinition.MultiplicityUpperBound = multiplicityUpperBound;
+
+        return propertyDefinition;
+      }
+
+    /// <summary>
     /// Every relation-only field is forced empty below, so a definition built here is never
     /// mistaken for a relation.
     /// </summary>

@@ -219,6 +219,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             clone.Version = originalDynamicPropertyDefinition.Version;
             clone.Name = originalDynamicPropertyDefinition.Name;
             clone.TypeString = originalDynamicPropertyDefinition.TypeString;
+            clone.Required = originalDynamicPropertyDefinition.Required;
             clone.Calculated = originalDynamicPropertyDefinition.Calculated;
             clone.Persistent = originalDynamicPropertyDefinition.Persistent;
             clone.Length = originalDynamicPropertyDefinition.Length;

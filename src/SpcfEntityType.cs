@@ -396,6 +396,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			clonedPropertyDefinition.Version = originalPropertyDefinition.Version;
 			clonedPropertyDefinition.Name = originalPropertyDefinition.Name;
 			clonedPropertyDefinition.TypeString = originalPropertyDefinition.TypeString;
+			clonedPropertyDefinition.Required = originalPropertyDefinition.Required;
 			clonedPropertyDefinition.RegularExpression = originalPropertyDefinition.RegularExpression;
 			clonedPropertyDefinition.Calculated = originalPropertyDefinition.Calculated;
 			clonedPropertyDefinition.Persistent = originalPropertyDefinition.Persistent;

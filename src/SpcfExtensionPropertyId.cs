@@ -56,7 +56,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
         /// </summary>
         /// <param name="name">Property name</param>
         /// <param name="extendingType">Type of the extension defining the property</param>
-        public SpcfExtensionPropertyId(String name, Type extendingType) {
+        public SpcfExtensionPropertyId(String name, Type extendingType)
+            : base(name) {
             SpcfParamValidator.CheckIsNotNull(name, "name", SpcfArchitectureModuleEnum.DataAccess.Id);
             SpcfParamValidator.CheckIsNotNull(extendingType, "extendingType", SpcfArchitectureModuleEnum.DataAccess.Id);
             // The CLR type must map to a registered entity type; a type with no entity type is
@@ -94,7 +95,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
         /// </summary>
         /// <param name="name">Property name</param>
         /// <param name="extendingEntityType">Entity Type specifying the extension defining the property</param>
-        public SpcfExtensionPropertyId(String name, SpcfEntityType extendingEntityType) {
+        public SpcfExtensionPropertyId(String name, SpcfEntityType extendingEntityType)
+            : base(name) {
             SpcfParamValidator.CheckIsNotNull(name, "name", SpcfArchitectureModuleEnum.DataAccess.Id);
             SpcfParamValidator.CheckIsNotNull(extendingEntityType, "extendingEntityType", SpcfArchitectureModuleEnum.DataAccess.Id);
             // Same rule as the Type-based constructor, minus the lookup step, because the entity

@@ -244,8 +244,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         /// <summary>
         /// Returns whether the cached ref must be replaced for currentRealmId. A null ref, or one
-        /// that was cleared, always needs replacing. A ref that has no RealmId of its own is kept
-        /// as it is. A ref bound to another realm, compared ordinally, needs replacing.
+        /// that was cleared, always needs replacing. A ref that has no RealmId of its own (its
+        /// metadata was unloaded) or is bound to another realm, compared ordinally, needs replacing.
         /// </summary>
         private static SetReason ReasonToSetRef (SpcfMetadataRef realmScopedDynamicMetadataRef, string currentRealmId)
             {
@@ -258,10 +258,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 return SetReason.WasCleared;
                 }
             string targetRealm = realmScopedDynamicMetadataRef.RealmId;
-            if (targetRealm == null)
-                {
-                return SetReason.DoesNotNeedToBeSet;
-                }
             if (String.CompareOrdinal (currentRealmId, targetRealm) != 0)
                 {
                 return SetReason.MismatchedRealmIds;

@@ -169,8 +169,8 @@ namespace Intuit.Jalrato.Foundations.Portability
         }
 
         /// <summary>
-        /// Finds a type by its full name, in the named assembly if given and otherwise (or if not
-        /// found there) in the assemblies already loaded. If there is no such type, throws
+        /// Finds a type by its full name in the named assembly, or in any assembly when the name
+        /// is empty; assemblies already loaded are searched too. If there is no such type, throws
         /// SpcfClassNotFoundException when throwOnError is true and returns null otherwise.
         /// </summary>
         public static Type GetType(string assemblyName, string typeName, bool throwOnError)
@@ -180,6 +180,10 @@ namespace Intuit.Jalrato.Foundations.Portability
             {
                 foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
                 {
+                    if (!String.IsNullOrEmpty(assemblyName) && assembly.GetName().Name != assemblyName)
+                    {
+                        continue;
+                    }
                     result = assembly.GetType(typeName, false);
                     if (result != null)
                     {
