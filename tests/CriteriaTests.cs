@@ -23,9 +23,7 @@ namespace Acme.Shop
             SpcfDynamicEntityType type = new SpcfDynamicEntityType("CriteriaHeavyWidget", typeof(Widget), false);
             type.Add(Metadata.Saved(SpcfDynamicPropertyDefinition.CreateLongValuedDynamicPropertyDefinition("Weight")));
             type.Add(Metadata.Saved(SpcfDynamicPropertyDefinition.CreateDecimalValuedDynamicPropertyDefinition("Width", 2, 19)));
-            SpcfArrayList<SpcfDynamicEntityType> types = new SpcfArrayList<SpcfDynamicEntityType>();
-            types.Add(Metadata.Saved(type));
-            Metadata.Initializer.Update(types, types).OnSuccessfulCommitToPersistence();
+            Metadata.Commit(type);
             return Metadata.Initializer.GetDynamicEntityType("CriteriaHeavyWidget");
         });
 

@@ -148,10 +148,7 @@ namespace Acme.Shop
             SpcfMetadataInitializer initializer = Metadata.Initializer;
             SpcfDynamicEntityType coloured = new SpcfDynamicEntityType(Coloured, typeof(Widget), false);
             coloured.Add(Metadata.Saved(SpcfDynamicPropertyDefinition.CreateStringValuedDynamicPropertyDefinition("Colour")));
-            SpcfArrayList<SpcfDynamicEntityType> types = new SpcfArrayList<SpcfDynamicEntityType>();
-            types.Add(Metadata.Saved(coloured));
-            types.Add(Metadata.Saved(new SpcfDynamicEntityType(Gadget, false)));
-            initializer.Update(types, types).OnSuccessfulCommitToPersistence();
+            Metadata.Commit(coloured, new SpcfDynamicEntityType(Gadget, false));
             return new[] { initializer.GetDynamicEntityType(Coloured), initializer.GetDynamicEntityType(Gadget) };
         }
 

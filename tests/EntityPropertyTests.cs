@@ -80,15 +80,12 @@ namespace Acme.Shop
         /// </summary>
         private static SpcfDynamicEntityType CommittedDynamicType(string name, params SpcfDynamicPropertyDefinition[] definitions)
         {
-            SpcfMetadataInitializer initializer = Metadata.Initializer;
+            Assert.NotNull(Metadata.Initializer);
             SpcfDynamicEntityType type = new SpcfDynamicEntityType(name, true);
             foreach (SpcfDynamicPropertyDefinition definition in definitions)
                 type.Add(Metadata.Saved(definition));
-            Metadata.Saved(type);
-            SpcfArrayList<SpcfDynamicEntityType> types = new SpcfArrayList<SpcfDynamicEntityType>();
-            types.Add(type);
-            initializer.Update(types, types).OnSuccessfulCommitToPersistence();
-            return initializer.GetDynamicEntityType(name);
+            Metadata.Commit(type);
+            return Metadata.Initializer.GetDynamicEntityType(name);
         }
 
         [Fact]
@@ -132,12 +129,10 @@ namespace Acme.Shop
         [Fact]
         public void CustomFieldsOfACustomizedTypeAreStoredBesideItsProperties()
         {
-            SpcfMetadataInitializer initializer = Metadata.Initializer;
+            Assert.NotNull(Metadata.Initializer);
             SpcfDynamicEntityType customization = SpcfDynamicEntityType.Customize(typeof(Widget));
             customization.Add(Metadata.Saved(SpcfDynamicPropertyDefinition.CreateStringValuedDynamicPropertyDefinition("Note", false, 5, null)));
-            SpcfArrayList<SpcfDynamicEntityType> types = new SpcfArrayList<SpcfDynamicEntityType>();
-            types.Add(Metadata.Saved(customization));
-            initializer.Update(types, types).OnSuccessfulCommitToPersistence();
+            Metadata.Commit(customization);
 
             Widget widget = new Widget();
             widget.SetCustomField("Note", "abc");

@@ -88,6 +88,15 @@ namespace Acme.Shop
             return entity;
         }
 
+        /// <summary>Saves the dynamic types and commits them, as the only ones of the realm.</summary>
+        public static void Commit(params SpcfDynamicEntityType[] types)
+        {
+            SpcfArrayList<SpcfDynamicEntityType> list = new SpcfArrayList<SpcfDynamicEntityType>();
+            foreach (SpcfDynamicEntityType type in types)
+                list.Add(Saved(type));
+            Initializer.Update(list, list).OnSuccessfulCommitToPersistence();
+        }
+
         public static SpcfEntityType Type(SpcfEntityType type, params SpcfPropertyDefinition[] definitions)
         {
             ISpcfDataSet<SpcfPropertyDefinition> set = SpcfDataSetFactory.CreateInstance<SpcfPropertyDefinition>();
