@@ -70,11 +70,8 @@ namespace Example.Shop
 
         static void Main()
         {
-            SpcfArrayList<SpcfEntityType> types = new SpcfArrayList<SpcfEntityType>();
-            types.Add(Saved(EntityHelper.CreateEntityType(SpcfEntityNamesAndTypes.EntityTypeString, null, null, true, false, true, false),
-                Property("CreatedDate", "Date", 0), Property("CreatorId", "String", 64), Property("Id", "UniqueId", 0),
-                Property("ModifiedDate", "Date", 0), Property("ModifierId", "String", 64), Property("RealmId", "Long", 0),
-                Property("Version", "Long", 0)));
+            // The library's own saved types (the root entity type and the metamodel), then ours.
+            SpcfArrayList<SpcfEntityType> types = EntityHelper.CreateEntityModelTypes();
             types.Add(Saved(EntityHelper.CreateEntityType(Widget.TypeString, SpcfEntityNamesAndTypes.EntityTypeString, null, false, false, false, false),
                 Property("Name", "String", 20), Property("Count", "Integer", 0)));
 

@@ -422,6 +422,108 @@ public sealed class EntityHelper
       {
         dynamicPropertyDefinition.DynamicPosition = position;
       }
+    /// <summary>
+    /// The saved static types of the library's own model: the root entity type and the four
+    /// metamodel classes, with one definition per Property ID and the compositions between a
+    /// type and its definitions. A caller adds its own saved types to the list and hands it to
+    /// SpcfMetadataInitializer; dynamic types built at run time need the metamodel types.
+    /// </summary>
+    public static SpcfArrayList<SpcfEntityType> CreateEntityModelTypes()
+      {
+        String root = SpcfEntityNamesAndTypes.EntityTypeString;
+        String model = root.Substring(0, root.LastIndexOf('=') + 1);
+        String common = "Length:Integer MaximumValue:String MinimumValue:String " +
+          "ModelElementType:String MultiplicityLowerBound:Long MultiplicityUpperBound:Long " +
+          "Name:String Persistent:Boolean Precision:Integer RegularExpression:String " +
+          "RelationDirection:String RelationType:String Required:Boolean RoleName:String " +
+          "Scale:Integer TypeString:String";
+
+        SpcfArrayList<SpcfEntityType> types = new SpcfArrayList<SpcfEntityType>();
+        types.Add(CreateSavedEntityType(root, null, true,
+          "CreatedDate:Date CreatorId:String:64 Id:UniqueId ModifiedDate:Date " +
+          "ModifierId:String:64 RealmId:Long Version:Long", null));
+        types.Add(CreateSavedEntityType(model + "SpcfEntityType", root, false,
+          "AllowCustomization:Boolean AllowDynamicSpecialization:Boolean AllowExtension:Boolean " +
+          "AllowSpecialization:Boolean ExtendsTypeString:String ModelAlias:String " +
+          "SpecializesTypeString:String TypeString:String",
+          CreateCompositionPropertyDefinition("PropertyDefinitions",
+            model + "SpcfPropertyDefinition", false, "DefiningEntityType")));
+        types.Add(CreateSavedEntityType(model + "SpcfPropertyDefinition", root, false,
+          "Calculated:Boolean Calculation:String " + common,
+          CreateCompositionPropertyDefinition("DefiningEntityType",
+            model + "SpcfEntityType", true, "PropertyDefinitions")));
+        types.Add(CreateSavedEntityType(model + "SpcfDynamicEntityType", root, false,
+          "AdditionalMetadata:String AllowDynamicSpecialization:Boolean " +
+          "CustomizesTypeString:String MinorVersion:Integer ModelName:String " +
+          "ModelVersion:Integer Name:String SpecializesTypeString:String",
+          CreateCompositionPropertyDefinition("DynamicPropertyDefinitions",
+            model + "SpcfDynamicPropertyDefinition", false, "DefiningEntityType")));
+        types.Add(CreateSavedEntityType(model + "SpcfDynamicPropertyDefinition", root, false,
+          "AdditionalMetadata:String Calculated:Boolean Calculation:String " +
+          "DynamicPosition:Integer " + common,
+          CreateCompositionPropertyDefinition("DefiningEntityType",
+            model + "SpcfDynamicEntityType", true, "DynamicPropertyDefinitions")));
+
+        return types;
+      }
+
+    /// <summary>
+    /// A saved type of the library's model; each "Name:Type" or "Name:String:Length" part of
+    /// the list becomes a saved definition, followed by the composition, if any. Only the root
+    /// allows specialization and dynamic specialization.
+    /// </summary>
+    private static SpcfEntityType CreateSavedEntityType(String typeString,
+      String specializesTypeString, bool isRoot, String namesAndTypes,
+      SpcfPropertyDefinition composition)
+      {
+        ISpcfDataSet<SpcfPropertyDefinition> propertyDefinitions =
+          SpcfDataSetFactory.CreateInstance<SpcfPropertyDefinition>();
+        foreach (String part in namesAndTypes.Split(' '))
+          {
+            String[] fields = part.Split(':');
+            // Metamodel strings without a stated length take the longest string column.
+            int length = fields.Length > 2 ? int.Parse(fields[2]) :
+              (fields[1] == "String" ? 4000 : 0);
+            propertyDefinitions.Add(Saved(CreatePropertyDefinition(fields[0], fields[1], null,
+              false, false, true, length, null, null, null, 0, 0, null)));
+          }
+        if (composition != null)
+          {
+            propertyDefinitions.Add(Saved(composition));
+          }
+
+        SpcfEntityType entityType = CreateEntityType(typeString, specializesTypeString, null,
+          isRoot, false, isRoot, false);
+        AddPropertyDefinitionsWithoutUpdate(entityType, propertyDefinitions);
+        return Saved(entityType);
+      }
+
+    /// <summary>
+    /// The bidirectional composition between a metamodel type (the parent, a set of children)
+    /// and its property definitions (each child has exactly one parent).
+    /// </summary>
+    private static SpcfPropertyDefinition CreateCompositionPropertyDefinition(String name,
+      String partnerTypeString, bool toParent, String partnerName)
+      {
+        return CreateRelationPropertyDefinition(name,
+          partnerTypeString + (toParent ? "" : ", CollectionType=Set"), false,
+          SpcfAbstractPropertyDefinition.DataEntityModelElement,
+          toParent ? SpcfAbstractPropertyDefinition.CompositionParentRelation :
+            SpcfAbstractPropertyDefinition.CompositionChildRelation,
+          SpcfAbstractPropertyDefinition.BidirectionalRelation, partnerName,
+          toParent ? 1 : 0,
+          toParent ? 1 : SpcfAbstractPropertyDefinition.NoMultiplicityUpperBound);
+      }
+
+    /// <summary>
+    /// Gives a built type or definition the id and version of a saved one.
+    /// </summary>
+    private static T Saved<T>(T entity) where T : SpcfEntity
+      {
+        SetId(entity, SpcfUniqueId.GenerateRandomUniqueId());
+        SetVersion(entity, 0);
+        return entity;
+      }
 #endregion Metamodel Runtime Data
 
     /// <summary>

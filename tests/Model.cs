@@ -111,59 +111,15 @@ namespace Acme.Shop
             return EntityHelper.CreatePropertyDefinition(name, typeString, modelElementType, false, false, true, length, null, minimum, maximum, 0, 0, null);
         }
 
+        /// <summary>The library's own model (root first), then the shop's types.</summary>
         public static SpcfArrayList<SpcfEntityType> StaticTypes()
         {
-            SpcfArrayList<SpcfEntityType> types = new SpcfArrayList<SpcfEntityType>();
-            types.Add(Type(EntityHelper.CreateEntityType(SpcfEntityNamesAndTypes.EntityTypeString, null, null, true, false, true, false),
-                Property("CreatedDate", "Date"), Property("CreatorId", "String", 64), Property("Id", "UniqueId"),
-                Property("ModifiedDate", "Date"), Property("ModifierId", "String", 64), Property("RealmId", "Long"),
-                Property("Version", "Long")));
+            SpcfArrayList<SpcfEntityType> types = EntityHelper.CreateEntityModelTypes();
             types.Add(Type(EntityHelper.CreateEntityType(Widget.TypeString, SpcfEntityNamesAndTypes.EntityTypeString, null, false, true, true, true),
                 Property("Name", "String", 10), Property("Count", "Integer", 0, "0", "100")));
             types.Add(Type(EntityHelper.CreateEntityType(WidgetTax.TypeString, SpcfEntityNamesAndTypes.EntityTypeString, Widget.TypeString, false, false, false, false),
                 Property("Rate", "Double"), Property("Widget", Widget.TypeString, modelElementType: SpcfAbstractPropertyDefinition.DataEntityModelElement)));
-            AddMetamodelTypes(types);
             return types;
-        }
-
-        private const string MetamodelTypeString = "AssemblyName=Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity, ModelNamespace=Intuit.Jalrato.Foundations.Subsystem.DataAccess, ModelName=Entity, TypeNamespace=, TypeName=";
-
-        private static SpcfPropertyDefinition Composition(string name, string typeName, bool toParent, string partnerName)
-        {
-            string typeString = MetamodelTypeString + typeName + (toParent ? "" : ", CollectionType=Set");
-            return EntityHelper.CreateRelationPropertyDefinition(name, typeString, false, SpcfAbstractPropertyDefinition.DataEntityModelElement,
-                toParent ? SpcfAbstractPropertyDefinition.CompositionParentRelation : SpcfAbstractPropertyDefinition.CompositionChildRelation,
-                SpcfAbstractPropertyDefinition.BidirectionalRelation, partnerName, toParent ? 1 : 0, toParent ? 1 : SpcfAbstractPropertyDefinition.NoMultiplicityUpperBound);
-        }
-
-        private static SpcfPropertyDefinition[] Properties(string namesAndTypes, SpcfPropertyDefinition relation)
-        {
-            string[] parts = namesAndTypes.Split(' ');
-            SpcfPropertyDefinition[] definitions = new SpcfPropertyDefinition[parts.Length + 1];
-            for (int i = 0; i < parts.Length; i++)
-            {
-                string[] nameAndType = parts[i].Split(':');
-                definitions[i] = Property(nameAndType[0], nameAndType[1], nameAndType[1] == "String" ? 4000 : 0);
-            }
-            definitions[parts.Length] = relation;
-            return definitions;
-        }
-
-        /// <summary>The library's own metamodel classes, as entity types of the root's model.</summary>
-        private static void AddMetamodelTypes(SpcfArrayList<SpcfEntityType> types)
-        {
-            string common = "Length:Integer MaximumValue:String MinimumValue:String ModelElementType:String MultiplicityLowerBound:Long MultiplicityUpperBound:Long Name:String Persistent:Boolean Precision:Integer RegularExpression:String RelationDirection:String RelationType:String Required:Boolean RoleName:String Scale:Integer TypeString:String";
-            types.Add(Type(EntityHelper.CreateEntityType(MetamodelTypeString + "SpcfEntityType", SpcfEntityNamesAndTypes.EntityTypeString, null, false, false, false, false),
-                Properties("AllowCustomization:Boolean AllowDynamicSpecialization:Boolean AllowExtension:Boolean AllowSpecialization:Boolean ExtendsTypeString:String ModelAlias:String SpecializesTypeString:String TypeString:String",
-                    Composition("PropertyDefinitions", "SpcfPropertyDefinition", false, "DefiningEntityType"))));
-            types.Add(Type(EntityHelper.CreateEntityType(MetamodelTypeString + "SpcfPropertyDefinition", SpcfEntityNamesAndTypes.EntityTypeString, null, false, false, false, false),
-                Properties("Calculated:Boolean Calculation:String " + common, Composition("DefiningEntityType", "SpcfEntityType", true, "PropertyDefinitions"))));
-            types.Add(Type(EntityHelper.CreateEntityType(MetamodelTypeString + "SpcfDynamicEntityType", SpcfEntityNamesAndTypes.EntityTypeString, null, false, false, false, false),
-                Properties("AdditionalMetadata:String AllowDynamicSpecialization:Boolean CustomizesTypeString:String MinorVersion:Integer ModelName:String ModelVersion:Integer Name:String SpecializesTypeString:String",
-                    Composition("DynamicPropertyDefinitions", "SpcfDynamicPropertyDefinition", false, "DefiningEntityType"))));
-            types.Add(Type(EntityHelper.CreateEntityType(MetamodelTypeString + "SpcfDynamicPropertyDefinition", SpcfEntityNamesAndTypes.EntityTypeString, null, false, false, false, false),
-                Properties("AdditionalMetadata:String Calculated:Boolean Calculation:String DynamicPosition:Integer " + common,
-                    Composition("DefiningEntityType", "SpcfDynamicEntityType", true, "DynamicPropertyDefinitions"))));
         }
 
         public static SpcfMetadataInitializer NewInitializer(SpcfArrayList<SpcfEntityType> types, bool commitPropertyIds)
