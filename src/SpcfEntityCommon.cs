@@ -1288,8 +1288,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			if (IdUnchecked == null)
 				return false;
 
-			// When the other Entity is an uninitialized proxy, GetEntityCommon returns null here.
-			if (GetEntityCommon(entity, true).IdUnchecked == null)
+			// An uninitialized proxy is not loaded; its id is read from the proxy below.
+			SpcfEntityCommon entityCommon = GetEntityCommon(entity, true);
+			if (entityCommon != null && entityCommon.IdUnchecked == null)
 				return false;
 
 			return Id.Equals(entity.Id);
@@ -1307,7 +1308,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				return false;
 
 			SpcfEntityCommon entityCommon = GetEntityCommon(entity, true);
-			if ( ! entityCommon.IsVersionSet())
+			if (entityCommon == null || ! entityCommon.IsVersionSet())
 				return false;
 
 			if (IsNew())

@@ -582,6 +582,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 throw new SpcfInvalidSyntaxException("'" + typeString + "' is not a valid static type string");
 
             String assemblyName = GetAssemblyNameFromTypeString(typeString);
+            // As in GetStaticType, an empty AssemblyName means the assembly is named after the full model name.
+            if (assemblyName.Length == 0) assemblyName = GetFullModelNameFromTypeString(typeString);
             String simpleTypeName = GetSimpleTypeNameFromTypeString(typeString);
             String fullClassName = GetPlatformSpecificFullTypeNameFromTypeString(typeString, isJavaPlatform);
 
@@ -654,6 +656,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 int modelNamespaceSeparatorIndex = modelNameIdentifierIndex - ModelNameIndicator.Length - 2;
 
                 String modelNamespace = typeString.Substring(modelNamespaceIdentifierIndex, modelNamespaceSeparatorIndex - modelNamespaceIdentifierIndex);
+                if (modelNamespace.Length == 0) return GetSimpleModelNameFromTypeString(typeString);
                 return modelNamespace + "." + GetSimpleModelNameFromTypeString(typeString);
             }
             throw new SpcfInvalidSyntaxException("'" + typeString + "' is not a valid type string");

@@ -193,6 +193,16 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 				mEntityTypesToAssociationsFrom = null;
 			}
 
+			if ( mEntityTypesToTypeAssociationsFrom != null ) {
+				mEntityTypesToTypeAssociationsFrom.Clear();
+				mEntityTypesToTypeAssociationsFrom = null;
+			}
+
+			if ( mEntityTypesRequiringDynamicPersistence != null ) {
+				mEntityTypesRequiringDynamicPersistence.Clear();
+				mEntityTypesRequiringDynamicPersistence = null;
+			}
+
 			if ( mEntityTypesToAssociationsTo != null ) {
 				mEntityTypesToAssociationsTo.Clear();
 				mEntityTypesToAssociationsTo = null;

@@ -65,7 +65,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 						specializingTypes.Add(dynamicEntityType);
 
 						if (mIsDebugEnabled) {
-							Debug(1, "Added dynamically specialized " + specializedEntityType.SafeDisplayName + 
+							Debug(1, "Added dynamically specialized " + (specializedEntityType == null ? "<no specialized type>" : specializedEntityType.SafeDisplayName) + 
 									" and dynamically specializing " + dynamicEntityType.SafeDisplayName + 
 									" to Dynamic Specializations map.");
 						}

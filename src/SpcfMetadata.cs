@@ -309,9 +309,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 }
 
                 // When a cause exists it is wrapped as the inner exception. Without one, the
-                // thrown exception itself becomes mFirstException, so callers always have an
-                // exception to inspect. This happens only when throwing and only if the current
-                // call is the first error, since mFirstException is otherwise overwritten later.
+                // thrown exception itself becomes mFirstException if no first exception was kept,
+                // so callers always have an exception to inspect.
                 SpcfInitializationFailureException initExceptionToThrow = null;
                 if (e != null)
                 {
@@ -320,7 +319,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 else
                 {
                     initExceptionToThrow = new SpcfInitializationFailureException(newMessage);
-                    mFirstException = initExceptionToThrow;
+                    if (mFirstException == null)
+                        mFirstException = initExceptionToThrow;
                 }
 
                 throw initExceptionToThrow;

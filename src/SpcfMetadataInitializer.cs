@@ -294,16 +294,13 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     reasonToSetRef = ReasonToSetRef (realmScopedDynamicMetadataRef, realmId);
                     if (reasonToSetRef != SetReason.DoesNotNeedToBeSet)
                         {
-                        // A cleared ref is dropped from the map so that a new ref is created
-                        // below. Reusing it would return unloaded metadata.
-                        if (reasonToSetRef == SetReason.WasCleared)
+                        realmScopedDynamicMetadataRef = mRealmIdsToDynamicMetadataRefs.GetItem (realmId);
+                        // A cleared ref in the map is dropped so that a new ref is created below.
+                        // Reusing it would return unloaded metadata.
+                        if (realmScopedDynamicMetadataRef != null && realmScopedDynamicMetadataRef.WasCleared ())
                             {
                             mRealmIdsToDynamicMetadataRefs.Remove (realmId);
                             realmScopedDynamicMetadataRef = null;
-                            }
-                        else
-                            {
-                            realmScopedDynamicMetadataRef = mRealmIdsToDynamicMetadataRefs.GetItem (realmId);
                             }
                         // A new ref is created only when the map has none for this realm, so all
                         // threads working in one realm share a single ref.

@@ -375,8 +375,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             {
                 SpcfAbstractEntityType next = iter.Next();
 
-                // Dynamic types are neither validated nor carried over here, so after this pass
-                // the current list holds only non-Dynamic types.
+                // Dynamic types are not validated here, but they are carried over for the later passes.
                 if (!next.IsDynamic())
                 {
                     Boolean aliasOk = true;
@@ -400,6 +399,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     {
                         newCurrent.Add(nextEntityType);
                     }
+                }
+                else
+                {
+                    newCurrent.Add(next);
                 }
             }
 
@@ -944,10 +947,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                             if (nextPropDef.IsDynamic())
                             {
                                 mLogger.Warn(nextPropDef.SafeDisplayName + " has model-element type Enum Type, but has a type name '" + fullTypeName + "' that is not in the list of allowable Enum Type class names");
-                                // Unlike the Data Object and Data Type branches, a Dynamic Enum
-                                // Type property with a disallowed class name still marks its
-                                // Entity Type as bad, even though only a warning is logged.
-                                typeOk = false;
                             }
                             else
                             {

@@ -106,6 +106,41 @@ namespace Acme.Shop
         }
 
         [Fact]
+        public void AThreadWhoseRealmExpiredSharesTheNextRealmsLoadedMetadata()
+        {
+            Assert.NotNull(Metadata.Initializer);
+            SpcfMetadataInitializer initializer = new SpcfMetadataInitializer(new SpcfLogger("Tests", false), Metadata.StaticTypes(),
+                List(), null, null, null, false, null, 200, 2, true);
+            initializer.Initialize();
+            IPrincipal principal = Thread.CurrentPrincipal;
+            try
+            {
+                InRealm("J5-X");
+                initializer.InitializeRealmScopedDynamicMetadata();
+                Thread.Sleep(300);
+                // Another thread loads Y, then Z; adding Z expires X, whose ref this thread holds.
+                Thread other = new Thread(() =>
+                {
+                    InRealm("J5-Y");
+                    Assert.Null(initializer.GetDynamicEntityType("Gadget"));
+                    InRealm("J5-Z");
+                    initializer.InitializeRealmScopedDynamicMetadata();
+                });
+                other.Start();
+                other.Join();
+
+                int loads = Metadata.Retrieval.Loads;
+                InRealm("J5-Y");
+                initializer.InitializeRealmScopedDynamicMetadata();
+                Assert.Equal(loads, Metadata.Retrieval.Loads);
+            }
+            finally
+            {
+                Thread.CurrentPrincipal = principal;
+            }
+        }
+
+        [Fact]
         public void RealmMetadataAndUpdatesNeedInitializedGlobalMetadata()
         {
             SpcfMetadataInitializer initializer = Metadata.NewInitializer(Metadata.StaticTypes(), false);

@@ -290,5 +290,29 @@ namespace Acme.Shop
             Assert.Throws<SpcfArgumentOutOfRangeException>(() => EntityHelper.SetVersion(widget, 2));
             Assert.Throws<SpcfArgumentNullException>(() => EntityHelper.DoSetIsLoading(null));
         }
+
+        [Fact]
+        public void IdentityComparisonsWithAnUninitializedProxyDoNotLoadIt()
+        {
+            Assert.NotNull(Metadata.Initializer);
+            SpcfUniqueId id = SpcfUniqueId.GenerateRandomUniqueId();
+            Widget widget = new Widget();
+            Widget proxy = new Widget();
+            foreach (Widget each in new[] { widget, proxy })
+            {
+                EntityHelper.SetId(each, id);
+                EntityHelper.SetVersion(each, 3);
+            }
+            ProxyInfo.Uninitialized.Add(proxy);
+            try
+            {
+                Assert.True(widget.EntityInfo.IsSameId(proxy));
+                Assert.False(widget.EntityInfo.IsSameVersion(proxy));
+            }
+            finally
+            {
+                ProxyInfo.Uninitialized.Remove(proxy);
+            }
+        }
     }
 }

@@ -66,7 +66,10 @@ namespace Acme.Shop
     {
         public Type GetActualType(object obj) { return obj.GetType(); }
         public object GetActualObject(object obj) { return obj; }
-        public bool IsInitialized(object obj) { return true; }
+        /// <summary>Entities a test treats as lazy proxies whose data was not loaded yet.</summary>
+        public static readonly System.Collections.Generic.HashSet<object> Uninitialized = new System.Collections.Generic.HashSet<object>(System.Collections.Generic.ReferenceEqualityComparer.Instance);
+
+        public bool IsInitialized(object obj) { return !Uninitialized.Contains(obj); }
         public bool IsLazyInitializationException(Exception e) { return false; }
     }
 

@@ -18,6 +18,7 @@ namespace Acme.Shop
             Assert.Equal(typeof(int), SpcfEntityNamesAndTypes.GetTypeFromTypeString("Integer", true));
             Assert.Equal(typeof(SpcfEntity), SpcfEntityNamesAndTypes.GetTypeFromTypeString(SpcfEntityNamesAndTypes.EntityTypeString, false));
             Assert.Equal("Extension Property 'Inv.Tax.Rate'", SpcfEntityNamesAndTypes.PrettyPrint("_Inv_Tax_Rate"));
+            Assert.Equal("Shop", SpcfEntityNamesAndTypes.GetModelNameFromTypeString("AssemblyName=Shop, ModelNamespace=, ModelName=Shop, TypeNamespace=, TypeName=Widget"));
         }
 
         [Fact]
