@@ -227,29 +227,29 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         /// </summary>
         private SpcfPropertyId AdjustSharedPropertyId(SpcfEntityType.SpcfEntityTypePropertyId propertyId)
         {
-            SpcfPropertyId o=propertyId;
-            if( ( IsDynamic() ) )
+            SpcfPropertyId adjustedPropertyId=propertyId;
+            if (IsDynamic())
             {
                 // The IDs are compared by reference, so they must be the shared singleton
                 // instances.
-                if( ( (object) ( propertyId ) == SpcfEntityType.SpcfEntityTypePropertyId.AllowDynamicSpecialization ) )
+                if (propertyId == SpcfEntityType.SpcfEntityTypePropertyId.AllowDynamicSpecialization)
                 {
-                    o=SpcfDynamicEntityType.SpcfDynamicEntityTypePropertyId.AllowDynamicSpecialization;
+                    adjustedPropertyId=SpcfDynamicEntityType.SpcfDynamicEntityTypePropertyId.AllowDynamicSpecialization;
                 } else
                 {
-                    if( ( (object) ( propertyId ) == SpcfEntityType.SpcfEntityTypePropertyId.PropertyDefinitions ) )
+                    if (propertyId == SpcfEntityType.SpcfEntityTypePropertyId.PropertyDefinitions)
                     {
-                        o=SpcfDynamicEntityType.SpcfDynamicEntityTypePropertyId.DynamicPropertyDefinitions;
+                        adjustedPropertyId=SpcfDynamicEntityType.SpcfDynamicEntityTypePropertyId.DynamicPropertyDefinitions;
                     } else
                     {
-                        if( ( (object) ( propertyId ) == SpcfEntityType.SpcfEntityTypePropertyId.SpecializesTypeString ) )
+                        if (propertyId == SpcfEntityType.SpcfEntityTypePropertyId.SpecializesTypeString)
                         {
-                            o=SpcfDynamicEntityType.SpcfDynamicEntityTypePropertyId.SpecializesTypeString;
+                            adjustedPropertyId=SpcfDynamicEntityType.SpcfDynamicEntityTypePropertyId.SpecializesTypeString;
                         } else
                         {
                             throw new SpcfIllegalArgumentException(SafeDisplayName+" Property ID '"+propertyId.PropertyIdName+"' is not shared with Dynamic Entity Type");
                         }}}}
-            return o;
+            return adjustedPropertyId;
         }
 
 
@@ -299,40 +299,40 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         /// </summary>
         internal virtual void SetClosureUnmodifiable()
         {
-            if( ( !( ArePersistentPropertyDefinitionsSet() ) ) )
+            if (!ArePersistentPropertyDefinitionsSet())
             {
                 throw new SpcfMetamodelConstraintException("Cannot set unmodifiable in "+SafeDisplayName+" before persistent Property Definitions are set");
             }
             this.EntityCommon.ClearDates();
             mPersistentPropertyDefinitions.SetUnmodifiable();
             mPersistentDynamicPropertyDefinitions.SetUnmodifiable();
-            if( ( !( mImmediatePropertyDefinitions == null ) ) )
+            if (mImmediatePropertyDefinitions != null)
             {
-                ISpcfIterator<SpcfPropertyDefinition> i0=(PropertyDefinitions.Iterator);
-                while( ( i0.HasNext() ) )
+                ISpcfIterator<SpcfPropertyDefinition> i0=PropertyDefinitions.Iterator;
+                while (i0.HasNext())
                 {
-                    SpcfPropertyDefinition p0=(i0.Next());
-                    p0.EntityCommon.ClearDates();
-                    p0.SetUnmodifiable();
+                    SpcfPropertyDefinition propertyDefinition=i0.Next();
+                    propertyDefinition.EntityCommon.ClearDates();
+                    propertyDefinition.SetUnmodifiable();
                 }
                 mImmediatePropertyDefinitions.SetUnmodifiable();
             }
-            if( ( !( mImmediateDynamicPropertyDefinitions == null ) ) )
+            if (mImmediateDynamicPropertyDefinitions != null)
             {
-                ISpcfIterator<SpcfDynamicPropertyDefinition> i1=(DynamicPropertyDefinitions.Iterator);
-                while( ( i1.HasNext() ) )
+                ISpcfIterator<SpcfDynamicPropertyDefinition> i1=DynamicPropertyDefinitions.Iterator;
+                while (i1.HasNext())
                 {
-                    SpcfDynamicPropertyDefinition p1=(i1.Next());
-                    p1.EntityCommon.ClearDates();
-                    p1.SetUnmodifiable();
+                    SpcfDynamicPropertyDefinition dynamicPropertyDefinition=i1.Next();
+                    dynamicPropertyDefinition.EntityCommon.ClearDates();
+                    dynamicPropertyDefinition.SetUnmodifiable();
                 }
                 mImmediateDynamicPropertyDefinitions.SetUnmodifiable();
             }
-            if( ( !( mPropertyDefinitionsClosure == null ) ) )
+            if (mPropertyDefinitionsClosure != null)
             {
                 mPropertyDefinitionsClosure.SetUnmodifiable();
             }
-            if( ( !( mDynamicPropertyDefinitionsClosureNoCustomizations == null ) ) )
+            if (mDynamicPropertyDefinitionsClosureNoCustomizations != null)
             {
                 mDynamicPropertyDefinitionsClosureNoCustomizations.SetUnmodifiable();
             }
@@ -350,7 +350,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         protected virtual void AssertModifiable(string propertyName)
         {
-            if( ( IsUnmodifiable() ) )
+            if (IsUnmodifiable())
             {
                 throw new SpcfModelConstraintException("Cannot set Property '"+propertyName+"' in unmodifiable "+SafeDisplayNameSuffixed);
             }
@@ -378,11 +378,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         /// </summary>
         public virtual bool IsRealmScoped()
         {
-            if( ( !( mIsRealmScopedSet ) ) )
+            if (!mIsRealmScopedSet)
             {
-                if( ( IsDynamic() ) )
+                if (IsDynamic())
                 {
-                    mIsRealmScoped=( ( string.CompareOrdinal(ModelName, SpcfDynamicEntityType.RealmScopedMetadataModelName)==0 ) );
+                    mIsRealmScoped = string.CompareOrdinal(ModelName, SpcfDynamicEntityType.RealmScopedMetadataModelName) == 0;
                 }
                 mIsRealmScopedSet=true;
             }
@@ -399,7 +399,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal virtual void SetAbstract()
         {
             AssertModifiable("Is Abstract");
-            if( ( mIsAbstractSet ) )
+            if (mIsAbstractSet)
             {
                 throw new SpcfPropertyAlreadySetException(SafeDisplayNameSuffixed+"Is Abstract");
             }
@@ -417,7 +417,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual bool IsSpecialized()
         {
-            return ( ( SpecializingTypes.Size )>0 );
+            return SpecializingTypes.Size > 0;
         }
 
 
@@ -429,7 +429,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual bool IsDynamicallySpecialized()
         {
-            return ( ( DynamicallySpecializingTypes.Size )>0 );
+            return DynamicallySpecializingTypes.Size > 0;
         }
 
 
@@ -442,24 +442,24 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         {
             AssertModifiable("Specializes Type String");
             AssertSharedQueryableMetamodelPropertyNotSkippedDuringLoad(SpcfEntityType.SpcfEntityTypePropertyId.SpecializesTypeString);
-            if( ( IsSpecializesTypeStringValidated() ) )
+            if (IsSpecializesTypeStringValidated())
             {
                 throw new SpcfPropertyAlreadySetException(SafeDisplayNameSuffixed+"Specializes Type String");
             }
-            if( ( IsRootEntityType() ) )
+            if (IsRootEntityType())
             {
-                if( ( !( mSpecializesTypeString == null ) ) )
+                if (mSpecializesTypeString != null)
                 {
                     throw new SpcfModelConstraintException("The Entity Type for Entity must have a null specializes, but "+SafeDisplayName+" has a non-null specializes type string");
                 }
             } else
             {
-                if( ( mSpecializesTypeString == null ) )
+                if (mSpecializesTypeString == null)
                 {
-                    if( ( IsDynamic() ) )
+                    if (IsDynamic())
                     {
                         SpcfDynamicEntityType thisAsDynamic=((SpcfDynamicEntityType) this);
-                        if( ( thisAsDynamic.RawCustomizesTypeString == null ) )
+                        if (thisAsDynamic.RawCustomizesTypeString == null)
                         {
                             throw new SpcfModelConstraintException(SafeDisplayName+" has null specializes and null customizes type strings");
                         }
@@ -469,11 +469,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     }
                 } else
                 {
-                    if( ( !( SpcfEntityNamesAndTypes.IsValidTypeString(mSpecializesTypeString, false, true, IsDynamic()) ) ) )
+                    if (!SpcfEntityNamesAndTypes.IsValidTypeString(mSpecializesTypeString, false, true, IsDynamic()))
                     {
                         throw new SpcfInvalidSyntaxException(SafeDisplayNameSuffixed+"Specializes Type String '"+mSpecializesTypeString+"'");
                     }
-                    if( ( SpcfEntityNamesAndTypes.HasCollectionType(mSpecializesTypeString) ) )
+                    if (SpcfEntityNamesAndTypes.HasCollectionType(mSpecializesTypeString))
                     {
                         throw new SpcfInvalidSyntaxException(SafeDisplayNameSuffixed+"Specializes Type String '"+mSpecializesTypeString+"' cannot have a collection type");
                     }
@@ -505,13 +505,13 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual bool IsExtended()
         {
-            return ( ( ExtendingTypes.Size )>0 );
+            return ExtendingTypes.Size > 0;
         }
 
 
         public virtual bool IsExtendedTransitively()
         {
-            return ( ( ExtendingTypesClosure.Size )>0 );
+            return ExtendingTypesClosure.Size > 0;
         }
 
 
@@ -523,13 +523,13 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual bool IsCustomized()
         {
-            return !( CustomizingType==null );
+            return CustomizingType != null;
         }
 
 
         public virtual bool IsCustomizedTransitively()
         {
-            return ( ( CustomizingTypesClosure.Size )>0 );
+            return CustomizingTypesClosure.Size > 0;
         }
 
 
@@ -541,28 +541,28 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal virtual void ResolveCompositionParent()
         {
             AssertModifiable("Composition Parent");
-            if( ( mIsCompositionParentSet ) )
+            if (mIsCompositionParentSet)
             {
                 throw new SpcfPropertyAlreadySetException(SafeDisplayNameSuffixed+"Composition-relation Parent Entity Type");
             }
             // The immediate list must be built before AbstractPropertyDefinitions can be
             // initialized lazily for the walk.
-            if( ( mImmediatePropertyDefinitions==null ) )
+            if (mImmediatePropertyDefinitions == null)
             {
                 throw new SpcfNotInitializedException("Unable to set composition-relation parent Entity Type in "+SafeDisplayName+" because Property Definitions are not set");
             }
             SpcfAbstractEntityType curType=this;
             SpcfAbstractEntityType foundType=null;
             SpcfAbstractPropertyDefinition foundPropDef=null;
-            while( ( !( curType==null ) ) )
+            while (curType != null)
             {
-                ISpcfIterator<SpcfAbstractPropertyDefinition> i=(curType.AbstractPropertyDefinitions.Iterator);
-                while( ( i.HasNext() ) )
+                ISpcfIterator<SpcfAbstractPropertyDefinition> i=curType.AbstractPropertyDefinitions.Iterator;
+                while (i.HasNext())
                 {
-                    SpcfAbstractPropertyDefinition curPropDef=(i.Next());
-                    if( ( curPropDef.IsCompositionParent() ) )
+                    SpcfAbstractPropertyDefinition curPropDef=i.Next();
+                    if (curPropDef.IsCompositionParent())
                     {
-                        if( ( !( foundType==null ) ) )
+                        if (foundType != null)
                         {
                             throw new SpcfMetadataInconsistencyException(SafeDisplayName+" cannot have Property Definitions '"+foundType.TypeName()+"' and '"+curPropDef.TypeName()+"' that are both composition-relation parents");
                         } else
@@ -574,7 +574,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 }
                 curType=curType.Specializes;
             }
-            if( ( !( foundType==null ) ) )
+            if (foundType != null)
             {
                 mCompositionParent=foundType;
                 mCompositionParentPropertyDefinition=foundPropDef;
@@ -586,7 +586,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual bool HasCompositionParent()
         {
-            if( ( !( mIsCompositionParentSet ) ) )
+            if (!mIsCompositionParentSet)
             {
                 throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Composition-relation Parent Entity Type");
             }
@@ -602,23 +602,23 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal virtual void ResolveCompositionChildren()
         {
             AssertModifiable("Composition Children");
-            if( ( !( mCompositionChildren==null ) ) )
+            if (mCompositionChildren != null)
             {
                 throw new SpcfPropertyAlreadySetException(SafeDisplayNameSuffixed+"Composition-children Entity Types");
             }
-            if( ( !( ArePersistentPropertyDefinitionsSet() ) ) )
+            if (!ArePersistentPropertyDefinitionsSet())
             {
                 throw new SpcfNotInitializedException("Unable to set composition-children Entity Types in "+SafeDisplayName+" because Property Definitions are not set");
             }
             mCompositionChildren=SpcfDataListFactory.CreateInstance<SpcfAbstractEntityType>();
             SpcfAbstractEntityType curType=this;
-            while( ( !( curType==null ) ) )
+            while (curType != null)
             {
-                ISpcfIterator<SpcfAbstractPropertyDefinition> i=(curType.AbstractPropertyDefinitions.Iterator);
-                while( ( i.HasNext() ) )
+                ISpcfIterator<SpcfAbstractPropertyDefinition> i=curType.AbstractPropertyDefinitions.Iterator;
+                while (i.HasNext())
                 {
-                    SpcfAbstractPropertyDefinition curPropDef=(i.Next());
-                    if( ( curPropDef.IsCompositionChild() ) )
+                    SpcfAbstractPropertyDefinition curPropDef=i.Next();
+                    if (curPropDef.IsCompositionChild())
                     {
                         mCompositionChildren.Add(curPropDef.EntityType);
                     }
@@ -626,13 +626,13 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 curType=curType.Specializes;
             }
             mCompositionChildren.SetUnmodifiable();
-            mHasCompositionChildren=( ( mCompositionChildren.Size )>0 );
+            mHasCompositionChildren = mCompositionChildren.Size > 0;
         }
 
 
         public virtual bool HasCompositionChildren()
         {
-            if( ( mCompositionChildren==null ) )
+            if (mCompositionChildren == null)
             {
                 throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Composition-child Entity Types");
             }
@@ -647,29 +647,29 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal virtual void InitializePropertyDefinitions()
         {
             AssertModifiable("Property Definitions");
-            if( ( !( mImmediatePropertyDefinitions==null ) ) )
+            if (mImmediatePropertyDefinitions != null)
             {
                 throw new SpcfAlreadyInitializedException(SafeDisplayNameSuffixed+"Property Definitions");
             }
-            if( ( IsDynamic() ) )
+            if (IsDynamic())
             {
                 mImmediatePropertyDefinitions=SpcfDataListFactory.CreateInstance<SpcfPropertyDefinition>();
             } else
             {
-                if( ( !( ArePersistentPropertyDefinitionsSet() ) ) )
+                if (!ArePersistentPropertyDefinitionsSet())
                 {
                     throw new SpcfNotInitializedException("Unable to initialize Property Definitions in "+SafeDisplayName+" because persistent Property Definitions are not set");
                 }
                 SpcfArrayList<SpcfPropertyDefinition> orderedPropertyDefinitions=SpcfArrayList<object>.CreateInstance<SpcfPropertyDefinition>();
-                ISpcfIterator<SpcfPropertyDefinition> i0=(PersistentPropertyDefinitions.Iterator);
-                while( ( i0.HasNext() ) )
+                ISpcfIterator<SpcfPropertyDefinition> i0=PersistentPropertyDefinitions.Iterator;
+                while (i0.HasNext())
                 {
                     orderedPropertyDefinitions.Add(i0.Next());
                 }
                 SpcfCollectionsUtil.Sort<Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfPropertyDefinition>(orderedPropertyDefinitions, sPropertyDefinitionsComparer);
-                ISpcfIterator<SpcfPropertyDefinition> i1=(orderedPropertyDefinitions.Iterator);
+                ISpcfIterator<SpcfPropertyDefinition> i1=orderedPropertyDefinitions.Iterator;
                 mImmediatePropertyDefinitions=SpcfDataListFactory.CreateInstance<SpcfPropertyDefinition>();
-                while( ( i1.HasNext() ) )
+                while (i1.HasNext())
                 {
                     mImmediatePropertyDefinitions.Add(i1.Next());
                 }
@@ -684,31 +684,31 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal virtual void InitializeDynamicPropertyDefinitions()
         {
             AssertModifiable("Dynamic Property Definitions");
-            if( ( !( mImmediateDynamicPropertyDefinitions==null ) ) )
+            if (mImmediateDynamicPropertyDefinitions != null)
             {
                 throw new SpcfAlreadyInitializedException(SafeDisplayNameSuffixed+"Dynamic Property Definitions");
             }
-            if( ( !( IsDynamic() ) ) )
+            if (!IsDynamic())
             {
                 mImmediateDynamicPropertyDefinitions=SpcfDataListFactory.CreateInstance<SpcfDynamicPropertyDefinition>();
             } else
             {
                 // Both persistent setters track the same shared PropertyDefinitions ID, so this
                 // check covers the dynamic set as well.
-                if( ( !( ArePersistentPropertyDefinitionsSet() ) ) )
+                if (!ArePersistentPropertyDefinitionsSet())
                 {
                     throw new SpcfNotInitializedException("Unable to initialize Dynamic Property Definitions in "+SafeDisplayName+" because persistent Dynamic Property Definitions are not set");
                 }
                 SpcfArrayList<SpcfDynamicPropertyDefinition> orderedPropertyDefinitions=SpcfArrayList<object>.CreateInstance<SpcfDynamicPropertyDefinition>();
-                ISpcfIterator<SpcfDynamicPropertyDefinition> i0=(PersistentDynamicPropertyDefinitions.Iterator);
-                while( ( i0.HasNext() ) )
+                ISpcfIterator<SpcfDynamicPropertyDefinition> i0=PersistentDynamicPropertyDefinitions.Iterator;
+                while (i0.HasNext())
                 {
                     orderedPropertyDefinitions.Add(i0.Next());
                 }
                 SpcfCollectionsUtil.Sort<Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfDynamicPropertyDefinition>(orderedPropertyDefinitions, sDynamicPropertyDefinitionsComparer);
-                ISpcfIterator<SpcfDynamicPropertyDefinition> i1=(orderedPropertyDefinitions.Iterator);
+                ISpcfIterator<SpcfDynamicPropertyDefinition> i1=orderedPropertyDefinitions.Iterator;
                 mImmediateDynamicPropertyDefinitions=SpcfDataListFactory.CreateInstance<SpcfDynamicPropertyDefinition>();
-                while( ( i1.HasNext() ) )
+                while (i1.HasNext())
                 {
                     mImmediateDynamicPropertyDefinitions.Add(i1.Next());
                 }
@@ -722,28 +722,28 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         /// </summary>
         internal virtual void InitializeAbstractPropertyDefinitions()
         {
-            if( ( !( mImmediateAbstractPropertyDefinitions==null ) ) )
+            if (mImmediateAbstractPropertyDefinitions != null)
             {
                 throw new SpcfAlreadyInitializedException(SafeDisplayNameSuffixed+"Abstract Property Definitions");
             }
-            if( ( mImmediatePropertyDefinitions==null ) )
+            if (mImmediatePropertyDefinitions == null)
             {
                 throw new SpcfNotInitializedException("Unable to initialize Abstract Property Definitions in "+SafeDisplayName+" because Property Definitions are not set");
             }
-            if( ( mImmediateDynamicPropertyDefinitions==null ) )
+            if (mImmediateDynamicPropertyDefinitions == null)
             {
                 throw new SpcfNotInitializedException("Unable to initialize Abstract Property Definitions in "+SafeDisplayName+" because Dynamic Property Definitions are not set");
             }
             mImmediateAbstractPropertyDefinitions=SpcfDataListFactory.CreateInstance<SpcfAbstractPropertyDefinition>();
-            ISpcfIterator<SpcfPropertyDefinition> i0=(PropertyDefinitions.Iterator);
-            while( ( i0.HasNext() ) )
+            ISpcfIterator<SpcfPropertyDefinition> i0=PropertyDefinitions.Iterator;
+            while (i0.HasNext())
             {
-                mImmediateAbstractPropertyDefinitions.Add(((SpcfAbstractPropertyDefinition) i0.Next()));
+                mImmediateAbstractPropertyDefinitions.Add(i0.Next());
             }
-            ISpcfIterator<SpcfDynamicPropertyDefinition> i1=(DynamicPropertyDefinitions.Iterator);
-            while( ( i1.HasNext() ) )
+            ISpcfIterator<SpcfDynamicPropertyDefinition> i1=DynamicPropertyDefinitions.Iterator;
+            while (i1.HasNext())
             {
-                mImmediateAbstractPropertyDefinitions.Add(((SpcfAbstractPropertyDefinition) i1.Next()));
+                mImmediateAbstractPropertyDefinitions.Add(i1.Next());
             }
         }
 
@@ -757,11 +757,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         /// </summary>
         internal virtual void InitializePropertyDefinitionClosuresMapsAndIndexes(ISpcfDataList<SpcfEntityType> extendingTypesClosure, int globalCustomizingPropertyDefinitionsClosureSize, ISpcfDataList<SpcfDynamicPropertyDefinition> customizingPropertyDefinitionsClosure)
         {
-            if( ( mImmediatePropertyDefinitions==null ) )
+            if (mImmediatePropertyDefinitions == null)
             {
                 throw new SpcfNotInitializedException("Unable to initialize Property Definitions closures, maps, and indexes in "+SafeDisplayName+" because Property Definitions are not set");
             }
-            if( ( mImmediateDynamicPropertyDefinitions==null ) )
+            if (mImmediateDynamicPropertyDefinitions == null)
             {
                 throw new SpcfNotInitializedException("Unable to initialize Property Definitions closures, maps, and indexes in "+SafeDisplayName+" because Dynamic Property Definitions are not set");
             }
@@ -774,15 +774,15 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             mAbstractPropertyDefinitionsClosureNoCustomizationsMap=SpcfHashMap<object, object>.CreateInstance<string, SpcfAbstractPropertyDefinition>();
             mPropertyDefinitionsClosure=SpcfDataListFactory.CreateInstance<SpcfPropertyDefinition>();
             contributingTypeIterator=inheritancePath.Iterator;
-            while( ( contributingTypeIterator.HasNext() ) )
+            while (contributingTypeIterator.HasNext())
             {
-                SpcfAbstractEntityType curContributingType=(contributingTypeIterator.Next());
+                SpcfAbstractEntityType curContributingType=contributingTypeIterator.Next();
                 propertyIterator=curContributingType.PropertyDefinitions.Iterator;
-                while( ( propertyIterator.HasNext() ) )
+                while (propertyIterator.HasNext())
                 {
-                    SpcfPropertyDefinition curPropDef=(propertyIterator.Next());
+                    SpcfPropertyDefinition curPropDef=propertyIterator.Next();
                     mPropertyDefinitionsClosure.Add(curPropDef);
-                    mAbstractPropertyDefinitionsClosureNoCustomizationsMap.Add(curPropDef.LookupName, ((SpcfAbstractPropertyDefinition) curPropDef));
+                    mAbstractPropertyDefinitionsClosureNoCustomizationsMap.Add(curPropDef.LookupName, curPropDef);
                 }
             }
             // This count is taken before extending properties are appended, so it covers only
@@ -793,35 +793,35 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // before this one in the extending-types closure. It becomes both the starting closure
             // position and the value passed as the second argument to SetPropertyIndex.
             int propertyPosition=0;
-            if( ( !( extendingTypesClosure==null ) ) )
+            if (extendingTypesClosure != null)
             {
                 ISpcfIterator<SpcfEntityType> extendingTypeIterator=extendingTypesClosure.Iterator;
-                while( ( extendingTypeIterator.HasNext() ) )
+                while (extendingTypeIterator.HasNext())
                 {
-                    SpcfEntityType curContributingType=(extendingTypeIterator.Next());
+                    SpcfEntityType curContributingType=extendingTypeIterator.Next();
                     // Stop at this type. Only extending types ordered before it contribute to the
                     // position count or to the closure.
-                    if( ( curContributingType.Equals(((object) this)) ) )
+                    if (curContributingType.Equals(this))
                     {
                         break;
                     }
                     propertyIterator=curContributingType.PropertyDefinitions.Iterator;
-                    while( ( propertyIterator.HasNext() ) )
+                    while (propertyIterator.HasNext())
                     {
-                        SpcfPropertyDefinition curPropDef=(propertyIterator.Next());
+                        SpcfPropertyDefinition curPropDef=propertyIterator.Next();
                         // An extension adds nothing to its own closure from the types it stands
                         // beside; it only counts their properties to offset its own positions. A
                         // non-extension instead appends their properties, skipping each
                         // extension's extends property definition.
-                        if( ( extendsAllTypesInClosure ) )
+                        if (extendsAllTypesInClosure)
                         {
-                            propertyPosition=(propertyPosition+1);
+                            propertyPosition++;
                         } else
                         {
-                            if( ( !( curPropDef.IsExtendsPropertyDefinition() ) ) )
+                            if (!curPropDef.IsExtendsPropertyDefinition())
                             {
                                 mPropertyDefinitionsClosure.Add(curPropDef);
-                                mAbstractPropertyDefinitionsClosureNoCustomizationsMap.Add(curPropDef.LookupName, ((SpcfAbstractPropertyDefinition) curPropDef));
+                                mAbstractPropertyDefinitionsClosureNoCustomizationsMap.Add(curPropDef.LookupName, curPropDef);
                             }
                         }
                     }
@@ -829,111 +829,111 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             }
             mDynamicPropertyDefinitionsClosureNoCustomizations=SpcfDataListFactory.CreateInstance<SpcfDynamicPropertyDefinition>();
             contributingTypeIterator=inheritancePath.Iterator;
-            while( ( contributingTypeIterator.HasNext() ) )
+            while (contributingTypeIterator.HasNext())
             {
-                SpcfAbstractEntityType curContributingType=(contributingTypeIterator.Next());
+                SpcfAbstractEntityType curContributingType=contributingTypeIterator.Next();
                 dynamicPropertyIterator=curContributingType.DynamicPropertyDefinitions.Iterator;
-                while( ( dynamicPropertyIterator.HasNext() ) )
+                while (dynamicPropertyIterator.HasNext())
                 {
-                    SpcfDynamicPropertyDefinition curDynamicPropDef=(dynamicPropertyIterator.Next());
+                    SpcfDynamicPropertyDefinition curDynamicPropDef=dynamicPropertyIterator.Next();
                     mDynamicPropertyDefinitionsClosureNoCustomizations.Add(curDynamicPropDef);
-                    mAbstractPropertyDefinitionsClosureNoCustomizationsMap.Add(curDynamicPropDef.LookupName, ((SpcfAbstractPropertyDefinition) curDynamicPropDef));
+                    mAbstractPropertyDefinitionsClosureNoCustomizationsMap.Add(curDynamicPropDef.LookupName, curDynamicPropDef);
                 }
             }
             mContributingEntityTypes=SpcfHashMap<object, object>.CreateInstance<SpcfAbstractEntityType, object>();
             contributingTypeIterator=inheritancePath.Iterator;
-            while( ( contributingTypeIterator.HasNext() ) )
+            while (contributingTypeIterator.HasNext())
             {
                 mContributingEntityTypes.Add(contributingTypeIterator.Next(), null);
             }
             // Extending types count as contributing only to the type they extend, not to another
             // extension.
-            if( ( ( !( IsExtension() ) )&&( !( extendingTypesClosure==null ) ) ) )
+            if (!IsExtension() && extendingTypesClosure != null)
             {
                 ISpcfIterator<SpcfEntityType> extendingTypeIterator=extendingTypesClosure.Iterator;
-                while( ( extendingTypeIterator.HasNext() ) )
+                while (extendingTypeIterator.HasNext())
                 {
-                    mContributingEntityTypes.Add(((SpcfAbstractEntityType) extendingTypeIterator.Next()), null);
+                    mContributingEntityTypes.Add(extendingTypeIterator.Next(), null);
                 }
             }
             int propertyClosurePosition=0;
-            if( ( extendsAllTypesInClosure ) )
+            if (extendsAllTypesInClosure)
             {
                 propertyClosurePosition=propertyPosition;
             } else
             {
                 propertyIterator=mPropertyDefinitionsClosure.Iterator;
                 int nonExtensionPropertyPosition=0;
-                while( ( propertyIterator.HasNext() ) )
+                while (propertyIterator.HasNext())
                 {
-                    SpcfPropertyDefinition curPropDef=(propertyIterator.Next());
-                    if( ( !( curPropDef.DefiningEntityType.IsExtension() ) ) )
+                    SpcfPropertyDefinition curPropDef=propertyIterator.Next();
+                    if (!curPropDef.DefiningEntityType.IsExtension())
                     {
-                        nonExtensionPropertyPosition=(nonExtensionPropertyPosition+1);
+                        nonExtensionPropertyPosition++;
                     }
                 }
                 // The closure holds this type's own properties last along the inheritance path, so
                 // subtracting their count from the non-extension total gives the position of the
                 // first one. Example: 7 non-extension properties in the closure with 3 defined
                 // here gives starting positions 4, 5 and 6.
-                propertyClosurePosition=(nonExtensionPropertyPosition-mImmediatePropertyDefinitions.Size);
+                propertyClosurePosition = nonExtensionPropertyPosition - mImmediatePropertyDefinitions.Size;
             }
             propertyIterator=mImmediatePropertyDefinitions.Iterator;
-            while( ( propertyIterator.HasNext() ) )
+            while (propertyIterator.HasNext())
             {
-                SpcfPropertyDefinition curPropDef=(propertyIterator.Next());
+                SpcfPropertyDefinition curPropDef=propertyIterator.Next();
                 SpcfPropertyDefinition extendsPropDef=curPropDef.DefiningEntityType.ExtendsPropertyDefinition;
                 curPropDef.SetPropertyIndex(propertyClosurePosition, propertyPosition, extendsPropDef);
-                propertyClosurePosition=(propertyClosurePosition+1);
+                propertyClosurePosition++;
             }
             int totalCustomizingPropertyDefinitionsClosureSize=0;
-            if( ( IsCustomization() ) )
+            if (IsCustomization())
             {
                 // A customization's positions follow the global customizing closure and the
                 // customizing closure. Its own dynamic properties take the last slots. Example:
                 // global 10, closure 4 and 2 own properties gives starting position 12.
-                propertyClosurePosition=(globalCustomizingPropertyDefinitionsClosureSize+customizingPropertyDefinitionsClosure.Size-mImmediateDynamicPropertyDefinitions.Size);
+                propertyClosurePosition = globalCustomizingPropertyDefinitionsClosureSize + customizingPropertyDefinitionsClosure.Size - mImmediateDynamicPropertyDefinitions.Size;
             } else
             {
-                if( ( !( customizingPropertyDefinitionsClosure==null ) ) )
+                if (customizingPropertyDefinitionsClosure != null)
                 {
-                    totalCustomizingPropertyDefinitionsClosureSize=(globalCustomizingPropertyDefinitionsClosureSize+customizingPropertyDefinitionsClosure.Size);
+                    totalCustomizingPropertyDefinitionsClosureSize = globalCustomizingPropertyDefinitionsClosureSize + customizingPropertyDefinitionsClosure.Size;
                 }
                 // A non-customization numbers its own dynamic properties after the inherited ones
                 // in the closure without customizations. Customization slots are added only when
                 // the dynamic position is computed below.
-                propertyClosurePosition=(mDynamicPropertyDefinitionsClosureNoCustomizations.Size-mImmediateDynamicPropertyDefinitions.Size);
+                propertyClosurePosition = mDynamicPropertyDefinitionsClosureNoCustomizations.Size - mImmediateDynamicPropertyDefinitions.Size;
             }
             int maxPosition=-1;
             // The position limit depends on whether the type defines freestanding dynamic
             // entities, and the two cases use different capacity constants.
-            if( ( DefinesFreestandingDynamicEntities() ) )
+            if (DefinesFreestandingDynamicEntities())
             {
-                maxPosition=(SpcfDynamicEntityType.MaxDataValues-1);
+                maxPosition = SpcfDynamicEntityType.MaxDataValues - 1;
             } else
             {
-                maxPosition=(SpcfDynamicEntityType.MaxFieldValues-1);
+                maxPosition = SpcfDynamicEntityType.MaxFieldValues - 1;
             }
             dynamicPropertyIterator=mImmediateDynamicPropertyDefinitions.Iterator;
-            while( ( dynamicPropertyIterator.HasNext() ) )
+            while (dynamicPropertyIterator.HasNext())
             {
-                SpcfDynamicPropertyDefinition curDynamicPropDef=(dynamicPropertyIterator.Next());
+                SpcfDynamicPropertyDefinition curDynamicPropDef=dynamicPropertyIterator.Next();
                 curDynamicPropDef.SetPropertyIndex(propertyClosurePosition, 0, null);
-                if( ( !( IsRealmScoped() ) ) )
+                if (!IsRealmScoped())
                 {
                     // The dynamic position offsets the closure position by every customizing
                     // property, so customized storage slots come first. Realm-scoped types never
                     // get a dynamic position.
-                    int dynamicPosition=(totalCustomizingPropertyDefinitionsClosureSize+propertyClosurePosition);
+                    int dynamicPosition = totalCustomizingPropertyDefinitionsClosureSize + propertyClosurePosition;
                     // Positions are zero-based, so a value equal to the capacity is already out of
                     // range. The thrown message reports the capacity, which is maxPosition + 1.
-                    if( ( dynamicPosition>maxPosition ) )
+                    if (dynamicPosition > maxPosition)
                     {
                         throw new SpcfInitializationFailureException("Unable to assign dynamic position to "+curDynamicPropDef.SafeDisplayName+" because all "+(maxPosition+1)+" positions are already in use");
                     }
                     curDynamicPropDef.DynamicPosition=dynamicPosition;
                 }
-                propertyClosurePosition=(propertyClosurePosition+1);
+                propertyClosurePosition++;
             }
             // The public Find methods reject calls until this flag is set.
             mArePropertyDefinitionClosuresMapsAndIndexesSet=true;
@@ -944,12 +944,12 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         {
             // Customizing types are not in the contributing map. A customization counts as
             // contributing only if it appears in this type's customizing closure.
-            if( ( mContributingEntityTypes.ContainsKey(contributingType) ) )
+            if (mContributingEntityTypes.ContainsKey(contributingType))
             {
                 return true;
             } else
             {
-                if( ( ( contributingType.IsCustomization() )&&( CustomizingTypesClosure.Contains(((object) contributingType)) ) ) )
+                if (contributingType.IsCustomization() && CustomizingTypesClosure.Contains(contributingType))
                 {
                     return true;
                 }}
@@ -959,7 +959,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual bool IsContributingType(SpcfAbstractEntityType contributingType)
         {
-            if( ( contributingType==null ) )
+            if (contributingType == null)
             {
                 throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"contributingType");
             }
@@ -972,46 +972,46 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // The map covers the inheritance path, extensions and non-customizing dynamic
             // properties. Customizing properties are searched linearly only when the lookup name
             // misses the map.
-            SpcfAbstractPropertyDefinition foundAbstractPropertyDefinition=(mAbstractPropertyDefinitionsClosureNoCustomizationsMap.GetItem(lookupName));
-            if( ( !( foundAbstractPropertyDefinition==null ) ) )
+            SpcfAbstractPropertyDefinition foundAbstractPropertyDefinition=mAbstractPropertyDefinitionsClosureNoCustomizationsMap.GetItem(lookupName);
+            if (foundAbstractPropertyDefinition != null)
             {
                 SpcfAbstractEntityType definingType=foundAbstractPropertyDefinition.DefiningEntityType;
                 // A hit defined by an extension is hidden unless extensions are requested or this
                 // type is itself an extension. A hit from an ancestor is hidden unless
                 // superclasses are requested.
-                if( ( definingType.IsExtension() ) )
+                if (definingType.IsExtension())
                 {
-                    if( ( ( !( IsExtension() ) )&&( !( includeExtensions ) ) ) )
+                    if (!IsExtension() && !includeExtensions)
                     {
                         return null;
                     }
                 } else
                 {
-                    if( ( ( !( includeSuperclasses ) )&&( !( definingType.Equals(((object) this)) ) ) ) )
+                    if (!includeSuperclasses && !definingType.Equals(this))
                     {
                         return null;
                     }}} else
             {
-                if( ( includeCustomizations ) )
+                if (includeCustomizations)
                 {
                     ISpcfDataList<SpcfDynamicPropertyDefinition> customizingPropertyDefinitions=null;
                     // Without superclasses only this type's own customizing properties are
                     // searched; otherwise the whole customizing closure is searched. The first
                     // ordinal match wins.
-                    if( ( !( includeSuperclasses ) ) )
+                    if (!includeSuperclasses)
                     {
                         customizingPropertyDefinitions=CustomizingPropertyDefinitions;
                     } else
                     {
                         customizingPropertyDefinitions=CustomizingPropertyDefinitionsClosure;
                     }
-                    if( ( ( customizingPropertyDefinitions.Size )>0 ) )
+                    if (customizingPropertyDefinitions.Size > 0)
                     {
                         ISpcfIterator<SpcfDynamicPropertyDefinition> i=customizingPropertyDefinitions.Iterator;
-                        while( ( i.HasNext() ) )
+                        while (i.HasNext())
                         {
-                            SpcfDynamicPropertyDefinition curCustomizingPropertyDefinition=(i.Next());
-                            if( ( string.CompareOrdinal(curCustomizingPropertyDefinition.LookupName, lookupName)==0 ) )
+                            SpcfDynamicPropertyDefinition curCustomizingPropertyDefinition=i.Next();
+                            if (string.CompareOrdinal(curCustomizingPropertyDefinition.LookupName, lookupName) == 0)
                             {
                                 foundAbstractPropertyDefinition=curCustomizingPropertyDefinition;
                                 break;
@@ -1026,15 +1026,15 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual SpcfAbstractPropertyDefinition FindPropertyDefinition(string lookupName, bool includeSuperclasses, bool includeExtensions, bool includeCustomizations)
         {
-            if( ( lookupName==null ) )
+            if (lookupName == null)
             {
                 throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"lookupName");
             }
-            if( ( lookupName.Trim().Length==0 ) )
+            if (lookupName.Trim().Length == 0)
             {
                 throw new SpcfArgumentOutOfRangeException(SafeDisplayNameSuffixed+"lookupName", "");
             }
-            if( ( !( mArePropertyDefinitionClosuresMapsAndIndexesSet ) ) )
+            if (!mArePropertyDefinitionClosuresMapsAndIndexesSet)
             {
                 throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Property Definitions Maps");
             }
@@ -1051,15 +1051,15 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal virtual SpcfAbstractEntityType FindEntityTypeUnchecked(SpcfAbstractPropertyDefinition propertyDefinition)
         {
             SpcfAbstractEntityType definingType=propertyDefinition.DefiningEntityType;
-            if( ( definingType==null ) )
+            if (definingType == null)
             {
                 throw new SpcfNotInitializedException(propertyDefinition.SafeDisplayNameSuffixed+"Defining Entity Type");
             }
-            if( ( IsContributingTypeUnchecked(definingType) ) )
+            if (IsContributingTypeUnchecked(definingType))
             {
                 // A property from an extension belongs to that extension's type. Anything else on
                 // the path resolves to this type, including properties defined by an ancestor.
-                if( ( definingType.IsExtension() ) )
+                if (definingType.IsExtension())
                 {
                     return definingType;
                 } else
@@ -1072,11 +1072,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual SpcfAbstractEntityType FindEntityType(SpcfAbstractPropertyDefinition propertyDefinition)
         {
-            if( ( propertyDefinition==null ) )
+            if (propertyDefinition == null)
             {
                 throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"propertyDefinition");
             }
-            if( ( !( mArePropertyDefinitionClosuresMapsAndIndexesSet ) ) )
+            if (!mArePropertyDefinitionClosuresMapsAndIndexesSet)
             {
                 throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Property Definitions to Entity Types Map");
             }
@@ -1086,16 +1086,16 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual SpcfEntityType FindEntityType(SpcfPropertyId propertyId)
         {
-            if( ( ((object) propertyId)==null ) )
+            if (propertyId == null)
             {
                 throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"propertyId");
             }
-            if( ( !( mArePropertyDefinitionClosuresMapsAndIndexesSet ) ) )
+            if (!mArePropertyDefinitionClosuresMapsAndIndexesSet)
             {
                 throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Property Definitions to Entity Types Map");
             }
             // Dynamic types always return null here.
-            if( ( IsDynamic() ) )
+            if (IsDynamic())
             {
                 return null;
             }
@@ -1106,11 +1106,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual SpcfEntityType FindExtendingTypeUnchecked(string unambiguousExtensionName)
         {
-            ISpcfIterator<Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfEntityType> i=(ExtendingTypesClosure.Iterator);
-            while( ( i.HasNext() ) )
+            ISpcfIterator<Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfEntityType> i=ExtendingTypesClosure.Iterator;
+            while (i.HasNext())
             {
-                SpcfEntityType curExtendingType=(i.Next());
-                if( ( string.CompareOrdinal(curExtendingType.UnambiguousExtensionName, unambiguousExtensionName)==0 ) )
+                SpcfEntityType curExtendingType=i.Next();
+                if (string.CompareOrdinal(curExtendingType.UnambiguousExtensionName, unambiguousExtensionName) == 0)
                 {
                     return curExtendingType;
                 }
@@ -1121,11 +1121,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual SpcfEntityType FindExtendingType(string unambiguousExtensionName)
         {
-            if( ( unambiguousExtensionName==null ) )
+            if (unambiguousExtensionName == null)
             {
                 throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"unambiguousExtensionName");
             }
-            if( ( !( mArePropertyDefinitionClosuresMapsAndIndexesSet ) ) )
+            if (!mArePropertyDefinitionClosuresMapsAndIndexesSet)
             {
                 throw new SpcfNotInitializedException(SafeDisplayName);
             }
@@ -1135,7 +1135,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public virtual SpcfEntityType FindExtendingType(SpcfVirtualExtensionPropertyId virtualExtensionPropertyId)
         {
-            if( ( ((object) virtualExtensionPropertyId)==null ) )
+            if (virtualExtensionPropertyId == null)
             {
                 throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"virtualExtensionPropertyId");
             }
@@ -1283,7 +1283,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         internal virtual void ClearForUpdate()
         {
-            if( ( !( IsDynamic() ) ) )
+            if (!IsDynamic())
             {
                 throw new SpcfModelConstraintException(SafeDisplayName+" cannot be cleared for update because it is not dynamic");
             }
@@ -1295,7 +1295,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfEntityType> SpecializingTypes
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetSpecializingTypes(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetSpecializingTypes(this);
             }
         }
 
@@ -1309,7 +1309,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 AssertModifiable("Allow Dynamic Specialization");
                 // Setting the same value again is allowed, and only a different value after the
                 // first set throws.
-                if( ( ( IsSharedQueryableMetamodelPropertySet(SpcfEntityType.SpcfEntityTypePropertyId.AllowDynamicSpecialization) )&&( !( value==mAllowDynamicSpecialization ) ) ) )
+                if (IsSharedQueryableMetamodelPropertySet(SpcfEntityType.SpcfEntityTypePropertyId.AllowDynamicSpecialization) && value != mAllowDynamicSpecialization)
                 {
                     throw new SpcfPropertyAlreadySetException(SafeDisplayNameSuffixed+"Allow DynamicSpecialization", mAllowDynamicSpecialization, value);
                 }
@@ -1321,7 +1321,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfDynamicEntityType> DynamicallySpecializingTypes
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetDynamicallySpecializingTypes(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetDynamicallySpecializingTypes(this);
             }
         }
 
@@ -1335,19 +1335,19 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 AssertModifiable("Specializes Type String");
                 // Once a non-null string is set, it can only be re-set to the identical string.
                 // Setting null first is allowed and leaves IsSpecialization false.
-                if( ( !( mSpecializesTypeString==null ) ) )
+                if (mSpecializesTypeString != null)
                 {
-                    if( ( value==null ) )
+                    if (value == null)
                     {
                         throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"specializesTypeString");
                     }
-                    if( ( !( string.CompareOrdinal(mSpecializesTypeString, value)==0 ) ) )
+                    if (string.CompareOrdinal(mSpecializesTypeString, value) != 0)
                     {
                         throw new SpcfPropertyAlreadySetException(SafeDisplayNameSuffixed+"Specializes Type String", mSpecializesTypeString, value);
                     }
                 }
                 mSpecializesTypeString=value;
-                if( ( !( value==null ) ) )
+                if (value != null)
                 {
                     mIsSpecialization=true;
                 }
@@ -1358,7 +1358,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual string SpecializesSimpleModelName
         {
             get{
-                if( ( !( IsSpecializesTypeStringValidated() ) ) )
+                if (!IsSpecializesTypeStringValidated())
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Specializes Simple Model Name");
                 }
@@ -1369,7 +1369,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual string SpecializesFullModelName
         {
             get{
-                if( ( !( IsSpecializesTypeStringValidated() ) ) )
+                if (!IsSpecializesTypeStringValidated())
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Specializes Full Model Name");
                 }
@@ -1380,7 +1380,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual string SpecializesAssemblyName
         {
             get{
-                if( ( !( IsSpecializesTypeStringValidated() ) ) )
+                if (!IsSpecializesTypeStringValidated())
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Specializes Assembly Name");
                 }
@@ -1397,46 +1397,46 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // Extensions and customizations may only specialize the root type, and the target may
             // be neither an extension nor a customization.
             internal set{
-                if( ( value==null ) )
+                if (value == null)
                 {
                     throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"specializedEntityType");
                 }
                 AssertModifiable("Specializes");
-                if( ( !( mSpecializes==null ) ) )
+                if (mSpecializes != null)
                 {
                     throw new SpcfPropertyAlreadySetException(SafeDisplayNameSuffixed+"Specialized Entity Type", mSpecializes, value);
                 }
-                if( ( !( IsSpecializesTypeStringValidated() ) ) )
+                if (!IsSpecializesTypeStringValidated())
                 {
                     throw new SpcfModelConstraintException("Cannot set specialized "+value.SafeDisplayName+" in specializing "+SafeDisplayName+" because specializes type string is not validated");
                 }
-                if( ( ( IsExtension() )&&( !( value.IsRootEntityType() ) ) ) )
+                if (IsExtension() && !value.IsRootEntityType())
                 {
                     throw new SpcfModelConstraintException("Cannot set specialized "+value.SafeDisplayName+" in "+SafeDisplayName+" because extending types can only specialize Entity");
                 }
-                if( ( ( IsCustomization() )&&( !( value.IsRootEntityType() ) ) ) )
+                if (IsCustomization() && !value.IsRootEntityType())
                 {
                     throw new SpcfModelConstraintException("Cannot set specialized "+value.SafeDisplayName+" in "+SafeDisplayName+" because customizing types can only specialize Entity");
                 }
-                if( ( !( SpcfEntityNamesAndTypes.AreSameBaseTypeStrings(mSpecializesTypeString, value.TypeString) ) ) )
+                if (!SpcfEntityNamesAndTypes.AreSameBaseTypeStrings(mSpecializesTypeString, value.TypeString))
                 {
                     throw new SpcfModelConstraintException("Cannot set specialized "+value.SafeDisplayName+" in specializing "+SafeDisplayName+" that specializes  '"+mSpecializesTypeString+"'");
                 }
-                if( ( value.IsExtension() ) )
+                if (value.IsExtension())
                 {
                     throw new SpcfModelConstraintException("Specializing "+SafeDisplayName+" cannot specialize Entity Type '"+value.SafeDisplayName+"' because specialized Entity Type is an Extension");
                 }
-                if( ( value.IsCustomization() ) )
+                if (value.IsCustomization())
                 {
                     throw new SpcfModelConstraintException("Specializing "+SafeDisplayName+" cannot specialize "+value.SafeDisplayName+" because specialized Entity Type is a Customization");
                 }
                 // Static types check AllowsSpecialization, while dynamic types check
                 // AllowsDynamicSpecialization instead.
-                if( ( ( !( IsDynamic() ) )&&( !( value.AllowsSpecialization() ) ) ) )
+                if (!IsDynamic() && !value.AllowsSpecialization())
                 {
                     throw new SpcfModelConstraintException(SafeDisplayName+" cannot specialize "+value.SafeDisplayName+" because it does not allow specialization");
                 }
-                if( ( ( IsDynamic() )&&( !( value.AllowsDynamicSpecialization() ) ) ) )
+                if (IsDynamic() && !value.AllowsDynamicSpecialization())
                 {
                     throw new SpcfModelConstraintException(SafeDisplayName+" cannot specialize "+value.SafeDisplayName+" because it does not allow dynamic specialization");
                 }
@@ -1447,49 +1447,49 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfEntityType> ExtendingTypes
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetExtendingTypes(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetExtendingTypes(this);
             }
         }
 
         public virtual ISpcfDataList<SpcfEntityType> ExtendingTypesClosure
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetExtendingTypesClosure(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetExtendingTypesClosure(this);
             }
         }
 
         public virtual SpcfDynamicEntityType CustomizingType
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetCustomizingType(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetCustomizingType(this);
             }
         }
 
         public virtual ISpcfDataList<SpcfDynamicEntityType> CustomizingTypesClosure
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetCustomizingTypesClosure(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetCustomizingTypesClosure(this);
             }
         }
 
         public virtual ISpcfDataList<SpcfDynamicPropertyDefinition> CustomizingPropertyDefinitions
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetCustomizingPropertyDefinitions(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetCustomizingPropertyDefinitions(this);
             }
         }
 
         public virtual ISpcfDataList<SpcfDynamicPropertyDefinition> CustomizingPropertyDefinitionsClosure
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetCustomizingPropertyDefinitionsClosure(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetCustomizingPropertyDefinitionsClosure(this);
             }
         }
 
         public virtual SpcfAbstractEntityType CompositionParent
         {
             get{
-                if( ( !( mIsCompositionParentSet ) ) )
+                if (!mIsCompositionParentSet)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Composition-relation Parent Entity Type");
                 }
@@ -1500,7 +1500,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual SpcfAbstractPropertyDefinition CompositionParentPropertyDefinition
         {
             get{
-                if( ( !( mIsCompositionParentSet ) ) )
+                if (!mIsCompositionParentSet)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Composition-relation Parent Property Definition");
                 }
@@ -1511,7 +1511,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual SpcfAbstractEntityType RootCompositionParent
         {
             get{
-                if( ( !( mIsRootCompositionParentSet ) ) )
+                if (!mIsRootCompositionParentSet)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Root composition-relation Parent Entity Type");
                 }
@@ -1519,7 +1519,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             }
             internal set{
                 AssertModifiable("Root Composition Parent");
-                if( ( mIsRootCompositionParentSet ) )
+                if (mIsRootCompositionParentSet)
                 {
                     throw new SpcfPropertyAlreadySetException(SafeDisplayNameSuffixed+"Root composition-relation Parent Entity Type", mRootCompositionParent, value);
                 }
@@ -1531,7 +1531,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfAbstractEntityType> CompositionChildren
         {
             get{
-                if( ( mCompositionChildren==null ) )
+                if (mCompositionChildren == null)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Composition-child Entity Types");
                 }
@@ -1542,7 +1542,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual SpcfAbstractEntityType AuthorizationBasis
         {
             get{
-                if( ( mAuthorizationBasis==null ) )
+                if (mAuthorizationBasis == null)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Authorization Basis");
                 }
@@ -1550,11 +1550,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             }
             internal set{
                 AssertModifiable("Authorization Basis");
-                if( ( value==null ) )
+                if (value == null)
                 {
                     throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"authorizationBasis");
                 }
-                if( ( !( mAuthorizationBasis==null ) ) )
+                if (mAuthorizationBasis != null)
                 {
                     throw new SpcfPropertyAlreadySetException(SafeDisplayNameSuffixed+"Authorization Basis", mAuthorizationBasis, value);
                 }
@@ -1565,11 +1565,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal virtual ISpcfDataSet<SpcfPropertyDefinition> PersistentPropertyDefinitions
         {
             get{
-                if( ( IsDynamic() ) )
+                if (IsDynamic())
                 {
                     throw new SpcfModelConstraintException("Cannot get non-dynamic persistent Property Definitions from "+SafeDisplayName);
                 }
-                if( ( !( ArePersistentPropertyDefinitionsSet() ) ) )
+                if (!ArePersistentPropertyDefinitionsSet())
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Persistent Property Definitions");
                 }
@@ -1577,18 +1577,18 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             }
             set{
                 AssertModifiable("Persistent Property Definitions");
-                if( ( IsDynamic() ) )
+                if (IsDynamic())
                 {
                     throw new SpcfModelConstraintException("Cannot set non-dynamic persistent Property Definitions in "+SafeDisplayName);
                 }
                 // Null is accepted only before the first set. A null value does not mark the
                 // property as set.
-                if( ( ( ArePersistentPropertyDefinitionsSet() )&&( ((object) value)==null ) ) )
+                if (ArePersistentPropertyDefinitionsSet() && value == null)
                 {
                     throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"propertyDefinitions");
                 }
                 mPersistentPropertyDefinitions=value;
-                if( ( !( ((object) value)==null ) ) )
+                if (value != null)
                 {
                     TrackSharedQueryableMetamodelPropertySet(SpcfEntityType.SpcfEntityTypePropertyId.PropertyDefinitions);
                 }
@@ -1605,7 +1605,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfPropertyDefinition> PropertyDefinitions
         {
             get{
-                if( ( mImmediatePropertyDefinitions==null ) )
+                if (mImmediatePropertyDefinitions == null)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Property Definitions");
                 }
@@ -1616,7 +1616,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal virtual ISpcfDataSet<SpcfDynamicPropertyDefinition> PersistentDynamicPropertyDefinitions
         {
             get{
-                if( ( !( IsDynamic() ) ) )
+                if (!IsDynamic())
                 {
                     throw new SpcfModelConstraintException("Cannot get persistent Dynamic Property Definitions from non-dynamic "+SafeDisplayName);
                 }
@@ -1624,16 +1624,16 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             }
             set{
                 AssertModifiable("Persistent Dynamic Property Definitions");
-                if( ( !( IsDynamic() ) ) )
+                if (!IsDynamic())
                 {
                     throw new SpcfModelConstraintException("Cannot set persistent Dynamic Property Definitions in non-dynamic "+SafeDisplayName);
                 }
-                if( ( ( ArePersistentPropertyDefinitionsSet() )&&( ((object) value)==null ) ) )
+                if (ArePersistentPropertyDefinitionsSet() && value == null)
                 {
                     throw new SpcfArgumentNullException(SafeDisplayNameSuffixed+"dynamicPropertyDefinitions");
                 }
                 mPersistentDynamicPropertyDefinitions=value;
-                if( ( !( ((object) value)==null ) ) )
+                if (value != null)
                 {
                     TrackSharedQueryableMetamodelPropertySet(SpcfEntityType.SpcfEntityTypePropertyId.PropertyDefinitions);
                 }
@@ -1650,7 +1650,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfDynamicPropertyDefinition> DynamicPropertyDefinitions
         {
             get{
-                if( ( mImmediateDynamicPropertyDefinitions==null ) )
+                if (mImmediateDynamicPropertyDefinitions == null)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Dynamic Property Definitions");
                 }
@@ -1661,7 +1661,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         internal virtual ISpcfDataList<SpcfAbstractPropertyDefinition> AbstractPropertyDefinitions
         {
             get{
-                if( ( mImmediateAbstractPropertyDefinitions==null ) )
+                if (mImmediateAbstractPropertyDefinitions == null)
                 {
                     InitializeAbstractPropertyDefinitions();
                 }
@@ -1677,19 +1677,19 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfAbstractEntityType> InheritancePath
         {
             get{
-                if( ( mInheritancePath==null ) )
+                if (mInheritancePath == null)
                 {
                     mInheritancePath=SpcfDataListFactory.CreateInstance<SpcfAbstractEntityType>();
                     SpcfArrayList<SpcfAbstractEntityType> inheritancePath=SpcfArrayList<object>.CreateInstance<SpcfAbstractEntityType>();
                     SpcfAbstractEntityType curEntityType=this;
-                    while( ( !( curEntityType==null ) ) )
+                    while (curEntityType != null)
                     {
                         inheritancePath.Add(curEntityType);
                         curEntityType=curEntityType.Specializes;
                     }
                     inheritancePath.Reverse();
                     ISpcfIterator<SpcfAbstractEntityType> i=inheritancePath.Iterator;
-                    while( ( i.HasNext() ) )
+                    while (i.HasNext())
                     {
                         mInheritancePath.Add(i.Next());
                     }
@@ -1702,7 +1702,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfPropertyDefinition> PropertyDefinitionsClosure
         {
             get{
-                if( ( mPropertyDefinitionsClosure==null ) )
+                if (mPropertyDefinitionsClosure == null)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Property Definitions Closure");
                 }
@@ -1713,7 +1713,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual int NonExtendingPropertyDefinitionsCount
         {
             get{
-                if( ( mPropertyDefinitionsClosure==null ) )
+                if (mPropertyDefinitionsClosure == null)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Non-extending Property Definitions Count");
                 }
@@ -1724,7 +1724,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfDynamicPropertyDefinition> DynamicPropertyDefinitionsClosureNoCustomizations
         {
             get{
-                if( ( mDynamicPropertyDefinitionsClosureNoCustomizations==null ) )
+                if (mDynamicPropertyDefinitionsClosureNoCustomizations == null)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Dynamic Property Definitions Closure No Customizations");
                 }
@@ -1735,12 +1735,12 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfDynamicPropertyDefinition> DynamicPropertyDefinitionsClosure
         {
             get{
-                if( ( mDynamicPropertyDefinitionsClosureNoCustomizations==null ) )
+                if (mDynamicPropertyDefinitionsClosureNoCustomizations == null)
                 {
                     throw new SpcfNotInitializedException(SafeDisplayNameSuffixed+"Dynamic Property Definitions Closure");
                 }
                 // For a customization the closure is only its own dynamic definitions.
-                if( ( IsCustomization() ) )
+                if (IsCustomization())
                 {
                     return DynamicPropertyDefinitions;
                 }
@@ -1748,16 +1748,16 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 // Customizing definitions come before inherited dynamic ones, matching the order
                 // of the position offsets. A new list is built on every call when any customizing
                 // definitions exist.
-                if( ( ( customizingDynamicPropertyDefinitionsClosure.Size )>0 ) )
+                if (customizingDynamicPropertyDefinitionsClosure.Size > 0)
                 {
                     ISpcfDataList<SpcfDynamicPropertyDefinition> dynamicPropertyClosure=SpcfDataListFactory.CreateInstance<SpcfDynamicPropertyDefinition>();
                     ISpcfIterator<SpcfDynamicPropertyDefinition> i=customizingDynamicPropertyDefinitionsClosure.Iterator;
-                    while( ( i.HasNext() ) )
+                    while (i.HasNext())
                     {
                         dynamicPropertyClosure.Add(i.Next());
                     }
                     i=mDynamicPropertyDefinitionsClosureNoCustomizations.Iterator;
-                    while( ( i.HasNext() ) )
+                    while (i.HasNext())
                     {
                         dynamicPropertyClosure.Add(i.Next());
                     }
@@ -1773,28 +1773,28 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         public virtual ISpcfDataList<SpcfAbstractPropertyDefinition> AssociationsFrom
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetAssociationsFrom(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetAssociationsFrom(this);
             }
         }
 
         public virtual ISpcfDataList<SpcfAbstractEntityType> TypeAssociationsFrom
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetTypeAssociationsFrom(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetTypeAssociationsFrom(this);
             }
         }
 
         public virtual ISpcfDataList<SpcfAbstractPropertyDefinition> AssociationsTo
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetAssociationsTo(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetAssociationsTo(this);
             }
         }
 
         public virtual ISpcfDataList<SpcfAbstractEntityType> TypeAssociationsTo
         {
             get{
-                return SpcfEntityInfo.MetadataAccessDelegate.GetTypeAssociationsTo(((SpcfAbstractEntityType) this));
+                return SpcfEntityInfo.MetadataAccessDelegate.GetTypeAssociationsTo(this);
             }
         }
 
