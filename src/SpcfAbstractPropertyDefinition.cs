@@ -1573,7 +1573,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                  throw new SpcfArgumentOutOfRangeException(SafeDisplayNameSuffixed + "Length", "less than zero");
             }
 
-            this.mHasLengthConstraint = this.mLength != -1;
+            this.mHasLengthConstraint = this.mLength != NoMaximumLength;
 
             this.mIsLengthValidated = true;
 

@@ -43,7 +43,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         #region methods
         #region instantiation
         
-       /// <summary>
+        /// <summary>
         /// Construct a new Property ID.
         /// </summary>
         /// <param name="name">The name of the Property.</param>
@@ -157,7 +157,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             {
                 // Null is always rejected, so assigning never clears the definition and it cannot
                 // return to the unset state.
-                SpcfParamValidator.CheckIsNotNull(value, "dynamicPropertyDefinition",default(SpcfThrownByLocationEnum), 0, SpcfArchitectureModuleEnum.DataAccess.Id);
+                SpcfParamValidator.CheckIsNotNull(value, "dynamicPropertyDefinition", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
                 // The definition can be set once. Setting an equal value again is allowed and has
                 // no visible effect, but a different value throws.
                 if (mDynamicPropertyDefinition == null || mDynamicPropertyDefinition.Equals(value))

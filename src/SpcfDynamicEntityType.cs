@@ -1753,7 +1753,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             Add(parentCompositionPropertyDefinition);
 
             // Child-to-parent property; its multiplicity bounds are always 1.
-            SpcfDynamicPropertyDefinition childOwnerPropertyDefinition = CreateRelationDynamicPropertyDefinition(compositionParentRoleName, TypeString, "DataEntity", "CompositionParent", "Bidirectional", compositionChildRoleName, 1, 1); ;
+            SpcfDynamicPropertyDefinition childOwnerPropertyDefinition = CreateRelationDynamicPropertyDefinition(compositionParentRoleName, TypeString, "DataEntity", "CompositionParent", "Bidirectional", compositionChildRoleName, 1, 1);
             compositionChildDynamicEntityType.Add(childOwnerPropertyDefinition);
             
             return parentCompositionPropertyDefinition;

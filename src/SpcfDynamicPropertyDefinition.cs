@@ -31,8 +31,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         bool
         IsDynamic()
         {
-            return
-                (true);
+            return true;
         }
 
 
@@ -48,8 +47,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         {
             AssertModifiable ("Defining Dynamic Entity Type");
 
-            mDefiningEntityType =
-                (null);
+            mDefiningEntityType = null;
         }
 
 
@@ -59,8 +57,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         bool
         IsQueryableMetamodelProperty()
         {
-            return
-                (false);
+            return false;
         }
 
 
@@ -69,8 +66,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         bool
         IsExtendsPropertyDefinition()
         {
-            return
-                (false);
+            return false;
         }
 
 
@@ -82,8 +78,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         bool
         HasDynamicPosition()
         {
-            return
-                (mDynamicPosition > -1);
+            return mDynamicPosition > -1;
         }
 
 
@@ -139,8 +134,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // leaves this method.
             definition.Validate ();
 
-            return
-                (definition);
+            return definition;
         }
 
 
@@ -156,7 +150,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // Boolean fields take no length, range, scale, precision or calculation, so those stay
             // at their empty values.
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -171,7 +164,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  0,
                         precision:              0,
                         calculation:            null
-                ));
+                );
         }
 
 
@@ -184,8 +177,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             // Shorthand for an optional yes/no field.
-            return
-                (CreateBooleanValuedDynamicPropertyDefinition (name, false));
+            return CreateBooleanValuedDynamicPropertyDefinition (name, false);
         }
 
 
@@ -202,7 +194,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         {
             // Only text fields carry a length and a regular expression.
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -217,7 +208,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  0,
                         precision:              0,
                         calculation:            null
-                ));
+                );
         }
 
 
@@ -231,8 +222,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         {
             // Length -1 here differs from the 0 used by every non-text type and from the 0 default
             // listed for Length below; keep that in mind before changing either value.
-            return
-                (CreateStringValuedDynamicPropertyDefinition (name, false, -1, null));
+            return CreateStringValuedDynamicPropertyDefinition (name, false, NoMaximumLength, null);
         }
 
 
@@ -251,7 +241,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // Whole-number bounds are passed as strings and stored unparsed; how they are read is
             // left to Validate and later use.
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -266,7 +255,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  0,
                         precision:              0,
                         calculation:            calculation
-                ));
+                );
         }
 
 
@@ -279,8 +268,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             // Optional whole-number field with no bounds and no calculation.
-            return
-                (CreateIntegerValuedDynamicPropertyDefinition (name, false, null, null, null));
+            return CreateIntegerValuedDynamicPropertyDefinition (name, false, null, null, null);
         }
 
 
@@ -297,7 +285,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -312,7 +299,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  0,
                         precision:              0,
                         calculation:            calculation
-                ));
+                );
         }
 
 
@@ -325,8 +312,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             // Optional large-number field with no bounds and no calculation.
-            return
-                (CreateLongValuedDynamicPropertyDefinition (name, false, null, null, null));
+            return CreateLongValuedDynamicPropertyDefinition (name, false, null, null, null);
         }
 
 
@@ -343,7 +329,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -358,7 +343,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  0,
                         precision:              0,
                         calculation:            calculation
-                ));
+                );
         }
 
 
@@ -371,8 +356,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             // Optional double field with no bounds and no calculation.
-            return
-                (CreateDoubleValuedDynamicPropertyDefinition (name, false, null, null, null));
+            return CreateDoubleValuedDynamicPropertyDefinition (name, false, null, null, null);
         }
 
 
@@ -393,7 +377,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // Decimal is the only plain numeric type that passes scale and precision through;
             // Money below fixes both at 0.
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -408,7 +391,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  scale,
                         precision:              precision,
                         calculation:            calculation
-                ));
+                );
         }
 
 
@@ -424,8 +407,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         {
             // The short form still asks for scale and precision, leaving only the bounds and
             // calculation empty.
-            return
-                (CreateDecimalValuedDynamicPropertyDefinition (name, false, null, null, scale, precision, null));
+            return CreateDecimalValuedDynamicPropertyDefinition (name, false, null, null, scale, precision, null);
         }
 
 
@@ -442,7 +424,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -457,7 +438,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  0,
                         precision:              0,
                         calculation:            calculation
-                ));
+                );
         }
 
 
@@ -470,8 +451,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             // Optional money field with no bounds and no calculation.
-            return
-                (CreateMoneyValuedDynamicPropertyDefinition (name, false, null, null, null));
+            return CreateMoneyValuedDynamicPropertyDefinition (name, false, null, null, null);
         }
 
 
@@ -485,7 +465,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -500,7 +479,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  0,
                         precision:              0,
                         calculation:            null
-                ));
+                );
         }
 
 
@@ -513,8 +492,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             // Optional date field.
-            return
-                (CreateDateValuedDynamicPropertyDefinition (name, false));
+            return CreateDateValuedDynamicPropertyDefinition (name, false);
         }
 
 
@@ -528,7 +506,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -543,7 +520,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  0,
                         precision:              0,
                         calculation:            null
-                ));
+                );
         }
 
 
@@ -556,8 +533,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         )
         {
             // Optional unique-identifier field.
-            return
-                (CreateUniqueIdValuedDynamicPropertyDefinition (name, false));
+            return CreateUniqueIdValuedDynamicPropertyDefinition (name, false);
         }
 
 
@@ -577,7 +553,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         {
             // Built the same way as Decimal except for the type string.
             return
-                (
                 CreateNonRelationDynamicPropertyDefinition
                 (
                         name,
@@ -592,7 +567,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale:                  scale,
                         precision:              precision,
                         calculation:            calculation
-                ));
+                );
         }
 
 
@@ -609,7 +584,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // Optional itemizable decimal with no bounds and no calculation; scale and precision
             // still come from the caller.
             return
-                (
                 CreateItemizableDecimalValuedDynamicPropertyDefinition
                 (
                         name,
@@ -619,7 +593,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         scale,
                         precision,
                         null
-                ));
+                );
         }
 
 #region Local
@@ -643,7 +617,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 (
                             SpcfDynamicPropertyDefinitionPropertyId.DefiningEntityType
                 );
-                                return (mDefiningEntityType);
+                return mDefiningEntityType;
 
             }
             internal
@@ -658,7 +632,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     (
                         "Cannot set non-dynamic " + value.SafeDisplayName + " as defining Entity Type for "
                             + SafeDisplayName
-                    );                }
+                    );
+                }
 
                 // Write-once: after the owner is set, setting it again to the same type is
                 // accepted, while null or a different type throws. Use ClearDefiningEntityType to
@@ -672,7 +647,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                             SafeDisplayNameSuffixed + "definingEntityType",
                             0,
                             0,
-                            ((SpcfIdentifierEnum) SpcfArchitectureModuleEnum.DataAccess).Id
+                            SpcfArchitectureModuleEnum.DataAccess.Id
                         );
                     }
 
@@ -694,7 +669,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 EntityCommon.TrackQueryableMetamodelPropertySet
                 (
                             SpcfDynamicPropertyDefinitionPropertyId.DefiningEntityType
-                );            }
+                );
+            }
         }
 
 
@@ -718,7 +694,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 (
                             SpcfDynamicPropertyDefinitionPropertyId.AdditionalMetadata
                 );
-                                return (mAdditionalMetadata);
+                return mAdditionalMetadata;
 
             }
             internal
@@ -727,11 +703,12 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 // Unlike the owner and position, extra metadata can be overwritten freely while
                 // the definition is modifiable.
                 AssertModifiable ("Additional Metadata");
-                mAdditionalMetadata =
-                            value;                EntityCommon.TrackQueryableMetamodelPropertySet
+                mAdditionalMetadata = value;
+                EntityCommon.TrackQueryableMetamodelPropertySet
                 (
                             SpcfDynamicPropertyDefinitionPropertyId.AdditionalMetadata
-                );            }
+                );
+            }
         }
 
 
@@ -756,7 +733,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 (
                             SpcfDynamicPropertyDefinitionPropertyId.DynamicPosition
                 );
-                                return (mDynamicPosition);
+                return mDynamicPosition;
 
             }
             internal
@@ -778,7 +755,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         "less than minus one",
                         0,
                         0,
-                        ((SpcfIdentifierEnum) SpcfArchitectureModuleEnum.DataAccess).Id
+                        SpcfArchitectureModuleEnum.DataAccess.Id
                     );
                 }
                 // Write-once after a real position: for example, with position 3 set, writing 3
@@ -800,7 +777,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 EntityCommon.TrackQueryableMetamodelPropertySet
                 (
                             SpcfDynamicPropertyDefinitionPropertyId.DynamicPosition
-                );            }
+                );
+            }
         }
 
 
@@ -975,7 +953,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             {
                 get
                 {
-                    return (mPropertyIndex);
+                    return mPropertyIndex;
                 }
             }
 
@@ -989,33 +967,32 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     // Defaults agree with the factories: not required, not calculated, persistent,
                     // numeric settings 0, position -1, multiplicity 0L. Every other property
                     // defaults to null.
-                    if (  (this == Required) || (this == Calculated))
+                    if ((this == Required) || (this == Calculated))
                     {
                         return false;
 
                     }
 
-                    if ((this == Persistent))
+                    if (this == Persistent)
                     {
-                        return
-                        (true);
+                        return true;
 
                     }
 
-                    if    ((this == Length) || (this == Scale) || (this == Precision))
+                    if ((this == Length) || (this == Scale) || (this == Precision))
                     {
                         // Boxed int 0 here but boxed long 0L for the multiplicity bounds, so each
                         // default has the same type as its property.
                         return 0;
                     }
 
-                    if((this == DynamicPosition))
+                    if (this == DynamicPosition)
                     {
                         return -1;
 
                     }
 
-                    if ( (this == MultiplicityLowerBound) || (this == MultiplicityUpperBound))
+                    if ((this == MultiplicityLowerBound) || (this == MultiplicityUpperBound))
                     {
                         return 0L;
 

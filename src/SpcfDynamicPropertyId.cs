@@ -43,7 +43,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 mInternalName =
                         SpcfEntityNamesAndTypes
                         .CreateDynamicSpecializationPropertyLookupName (name);
-                return;
             }
 
 
@@ -61,7 +60,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         {
             get
             {
-                return (mInternalName);
+                return mInternalName;
             }
         }
 

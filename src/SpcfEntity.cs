@@ -235,7 +235,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             }
 
             // identity comparison is a lot more efficient so do it first.
-            if ((Object)this == obj)
+            if (this == obj)
             {
                 return true;
             }
@@ -252,9 +252,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
             SpcfUniqueId thisId = this.Id;
 
-            // The cast to Object forces a reference null check, so no == overload on SpcfUniqueId
-            // is invoked.
-            if ((Object)thisId == null)
+            if (thisId == null)
             {
                 return false;
             }
@@ -262,7 +260,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             SpcfEntity testEntity = (SpcfEntity) obj;
             SpcfUniqueId testEntityId = testEntity.Id;
 
-            if ((Object)testEntityId == null)
+            if (testEntityId == null)
             {
                 return false;
             }
@@ -276,7 +274,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // keeps the hash consistent with Equals. The hash changes once an Id is assigned, so
             // an entity should not be held in a hash-based collection across that assignment.
             SpcfUniqueId entityId = this.EntityCommon.IdUnchecked;
-            if ((Object)entityId != null)
+            if (entityId != null)
             {
                 return entityId.GetHashCode();
             }
@@ -508,7 +506,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         public sealed class SpcfEntityPropertyId : SpcfPropertyId
         {
-                       public static readonly SpcfEntityPropertyId CreatedDate = new SpcfEntityPropertyId("CreatedDate", 0);
+            public static readonly SpcfEntityPropertyId CreatedDate = new SpcfEntityPropertyId("CreatedDate", 0);
             public static readonly SpcfEntityPropertyId CreatorId = new SpcfEntityPropertyId("CreatorId", 1);
             public static readonly SpcfEntityPropertyId Id = new SpcfEntityPropertyId("Id", 2);
             public static readonly SpcfEntityPropertyId ModifiedDate = new SpcfEntityPropertyId("ModifiedDate", 3);

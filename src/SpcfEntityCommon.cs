@@ -34,13 +34,13 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		/// </summary>
 		internal static void  InitializeMetadataAccessDelegate(SpcfMetadataAccessBridge  metadataAccessDelegate)
 		{
-			SpcfParamValidator.CheckIsNotNull(metadataAccessDelegate, "metadataAccessDelegate", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+			SpcfParamValidator.CheckIsNotNull(metadataAccessDelegate, "metadataAccessDelegate", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			sMetadataAccessDelegate = metadataAccessDelegate;
 		}
 
 		internal static bool  IsMetadataAccessDelegateSet()
 		{
-			return !(sMetadataAccessDelegate == null);
+			return sMetadataAccessDelegate != null;
 		}
 
 		internal static bool  IsMetadataInitialized()
@@ -57,7 +57,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		/// </summary>
 		internal static bool  InitializePropertyLogicDelegate(ISpcfPropertyLogicDelegate  propertyLogicDelegate)
 		{
-			SpcfParamValidator.CheckIsNotNull(propertyLogicDelegate, "propertyLogicDelegate", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+			SpcfParamValidator.CheckIsNotNull(propertyLogicDelegate, "propertyLogicDelegate", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			if (sPropertyLogicDelegate != null)
 				return false;
 
@@ -67,7 +67,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
 		internal static bool  IsPropertyLogicDelegateSet()
 		{
-			return !(sPropertyLogicDelegate == null);
+			return sPropertyLogicDelegate != null;
 		}
 
 		private string                           mTemporaryUniqueId;
@@ -142,7 +142,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
 		internal bool  IsDebugIdSet()
 		{
-			return !(mDebugId == null);
+			return mDebugId != null;
 		}
 
 		/// <summary>
@@ -197,19 +197,19 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			else
 				result += ", <no version>";
 
-			SpcfAbstractEntityType id2 = mInstanceDefinition;
-			if (id2 != null)
+			SpcfAbstractEntityType instanceDefinition = mInstanceDefinition;
+			if (instanceDefinition != null)
 			{
 				// The type shown is the first non-dynamic type, and a dynamic specialization is
 				// listed separately below.
-				result += ", of type " + id2.FirstNonDynamicSpecializedType.SafeDisplayName;
+				result += ", of type " + instanceDefinition.FirstNonDynamicSpecializedType.SafeDisplayName;
 			}
 			else
 			{
-				SpcfEntity id3 = mOwningEntity;
-				if (id3 != null)
+				SpcfEntity owningEntity = mOwningEntity;
+				if (owningEntity != null)
 				{
-					result += ", of type " + SpcfClass.CreateInstance(id3.GetType()).FullName;
+					result += ", of type " + SpcfClass.CreateInstance(owningEntity.GetType()).FullName;
 				}
 				else
 				{
@@ -217,9 +217,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				}
 			}
 
-			if (id2 != null && id2.IsDynamic())
+			if (instanceDefinition != null && instanceDefinition.IsDynamic())
 			{
-				result += ", dynamically specialized by " + id2.SafeDisplayName;
+				result += ", dynamically specialized by " + instanceDefinition.SafeDisplayName;
 			}
 
 			return result;
@@ -554,7 +554,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (mOwningEntity == null)
 			{
-				throw new SpcfNotInitializedException(SafeDisplayNameSuffixed + "Owning Entity", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfNotInitializedException(SafeDisplayNameSuffixed + "Owning Entity", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (instanceDefinition != null)
@@ -773,7 +773,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (abstractPropertyDefinition == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "abstractPropertyDefinition", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "abstractPropertyDefinition", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			return FindEntityTypeUnchecked(abstractPropertyDefinition, false, false) != null;
@@ -783,12 +783,12 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (propertyId == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "propertyId", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "propertyId", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (propertyId is SpcfPropertyId)
 			{
-				return IsPropertyDefined((SpcfAbstractPropertyDefinition)((SpcfPropertyId)propertyId).PropertyDefinition);
+				return IsPropertyDefined(((SpcfPropertyId)propertyId).PropertyDefinition);
 			}
 
 			return IsPropertyDefined(propertyId.InternalName);
@@ -798,7 +798,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (lookupName == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "lookupName", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "lookupName", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			return FindPropertyDefinitionUnchecked(lookupName, false, false, false) != null;
@@ -868,7 +868,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			if (mOwningEntity.AreBitsInitialized())
 			{
 				int secondBankBitsOffset = HighBankBitsOffset();
-				int totalStandardBits = checked(secondBankBitsOffset);
+				int totalStandardBits = secondBankBitsOffset;
 
 				// totalStandardBits equals the bank width, so every property bit in the low bank
 				// is visited once, and boolean bits after the high bank are never touched.
@@ -1059,7 +1059,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (abstractPropertyDefinition == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "abstractPropertyDefinition", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "abstractPropertyDefinition", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			return IsPropertySetUnchecked(abstractPropertyDefinition, trackingMode);
@@ -1069,12 +1069,12 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (propertyId == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "propertyId", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "propertyId", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (propertyId is SpcfPropertyId)
 			{
-				return IsPropertySet((SpcfAbstractPropertyDefinition)((SpcfPropertyId)propertyId).PropertyDefinition, trackingMode);
+				return IsPropertySet(((SpcfPropertyId)propertyId).PropertyDefinition, trackingMode);
 			}
 
 			return IsPropertySet(propertyId.InternalName, trackingMode);
@@ -1084,7 +1084,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (lookupName == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "lookupName", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "lookupName", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			// When the name is unknown, this returns false instead of throwing. A name that
@@ -1138,7 +1138,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
 		private bool  WasSkippedDuringLoad(SpcfAbstractPropertyDefinition  abstractPropertyDefinition)
 		{
-			return (WasPartiallyLoaded() && ! IsPropertySetLocalUnchecked(abstractPropertyDefinition, SpcfPropertySetTrackingMode.DuringLoad));
+			return WasPartiallyLoaded() && ! IsPropertySetLocalUnchecked(abstractPropertyDefinition, SpcfPropertySetTrackingMode.DuringLoad);
 		}
 
 		/// <summary>
@@ -1241,7 +1241,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
 				SpcfMetadataAccessBridge metadataAccessDelegate = MetadataAccessDelegate;
 
-				for (int i = 0; i < count; i = checked(i + 1))
+				for (int i = 0; i < count; ++i)
 				{
 					SpcfEntity extension = GetExtensionUnchecked(i);
 
@@ -1334,7 +1334,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				return false;
 
 			// Compares references, not IDs.
-			return ((object)mOwningEntity) == ((object)entity);
+			return mOwningEntity == entity;
 		}
 
 		#endregion local property-set processing
@@ -1426,7 +1426,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (abstractPropertyDefinition == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "abstractPropertyDefinition", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "abstractPropertyDefinition", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (IsLoading())
@@ -1540,12 +1540,12 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (propertyId == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "propertyId", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "propertyId", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (propertyId is SpcfPropertyId)
 			{
-				SetProperty((SpcfAbstractPropertyDefinition)((SpcfPropertyId)propertyId).PropertyDefinition, propertyValue);
+				SetProperty(((SpcfPropertyId)propertyId).PropertyDefinition, propertyValue);
 
 				return;
 			}
@@ -1553,7 +1553,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			// Extensions are attached through the Extension setter, not by property ID.
 			if (propertyId is SpcfVirtualExtensionPropertyId)
 			{
-				throw new SpcfIllegalArgumentException("Cannot set Extension by use of Virtual Extension Property ID " + propertyId.PropertyIdName + " in " + SafeDisplayName, 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot set Extension by use of Virtual Extension Property ID " + propertyId.PropertyIdName + " in " + SafeDisplayName, 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			SetProperty(propertyId.InternalName, propertyValue);
@@ -1644,7 +1644,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				if (propertyId == SpcfEntityType.SpcfEntityTypePropertyId.PropertyDefinitions)
 					return entityType.PersistentPropertyDefinitions;
 
-				throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' has an Entity Type owning Type, but is not a queryable Metamodel Property", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' has an Entity Type owning Type, but is not a queryable Metamodel Property", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (type == typeof(SpcfDynamicEntityType))
@@ -1670,7 +1670,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				if (propertyId == SpcfDynamicEntityType.SpcfDynamicEntityTypePropertyId.DynamicPropertyDefinitions)
 					return entityType.PersistentDynamicPropertyDefinitions;
 
-				throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' has a Dynamic Entity Type owning Type, but is not a queryable Metamodel Property", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' has a Dynamic Entity Type owning Type, but is not a queryable Metamodel Property", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (type == typeof(SpcfPropertyDefinition))
@@ -1716,7 +1716,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				if (propertyId == SpcfPropertyDefinition.SpcfPropertyDefinitionPropertyId.MultiplicityUpperBound)
 					return propertyDefinition.MultiplicityUpperBound;
 
-				throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' has Property Definition owning Type, but is not a queryable Metamodel Property", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' has Property Definition owning Type, but is not a queryable Metamodel Property", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (type == typeof(SpcfDynamicPropertyDefinition))
@@ -1766,9 +1766,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				if (propertyId == SpcfDynamicPropertyDefinition.SpcfDynamicPropertyDefinitionPropertyId.DynamicPosition)
 					return propertyDefinition.DynamicPosition;
 
-				throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' has Dynamic Property Definition owning Type, but is not a queryable Metamodel Property", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' has Dynamic Property Definition owning Type, but is not a queryable Metamodel Property", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
-			throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' is not a queryable Metamodel Property", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+			throw new SpcfIllegalArgumentException("In " + SafeDisplayName + ", Property ID '" + propertyId.PropertyIdName + "' is not a queryable Metamodel Property", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 		}
 
 		/// <summary>
@@ -1780,7 +1780,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (abstractPropertyDefinition == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "abstractPropertyDefinition", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "abstractPropertyDefinition", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if ( ! IsMetadataAccessDelegateSet())
@@ -1850,10 +1850,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				// be replaced by the default.
 				if (abstractPropertyDefinition.IsDynamic() && mCustomSpecializationData != null && mCustomSpecializationData is ISpcfEntityDynamicValues)
 				{
-					ISpcfEntityDynamicValues dynamicValuesLike = (ISpcfEntityDynamicValues) mCustomSpecializationData;
-					if ( ! MetadataAccessDelegate.IsInitialized(dynamicValuesLike))
+					ISpcfEntityDynamicValues dynamicValues = (ISpcfEntityDynamicValues) mCustomSpecializationData;
+					if ( ! MetadataAccessDelegate.IsInitialized(dynamicValues))
 					{
-						dynamicValuesLike.RestoreDynamicValues(mOwningEntity);
+						dynamicValues.RestoreDynamicValues(mOwningEntity);
 					}
 				}
 
@@ -1925,17 +1925,17 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (propertyId == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "propertyId", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "propertyId", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (propertyId is SpcfPropertyId)
 			{
-				return GetProperty((SpcfAbstractPropertyDefinition)((SpcfPropertyId)propertyId).PropertyDefinition);
+				return GetProperty(((SpcfPropertyId)propertyId).PropertyDefinition);
 			}
 
 			if (propertyId is SpcfVirtualExtensionPropertyId)
 			{
-				throw new SpcfIllegalArgumentException("Cannot get Extension by use of Virtual Extension Property ID " + propertyId.PropertyIdName + " in " + SafeDisplayName, 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot get Extension by use of Virtual Extension Property ID " + propertyId.PropertyIdName + " in " + SafeDisplayName, 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			return GetProperty(propertyId.InternalName);
@@ -1979,7 +1979,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
 		internal SpcfEntity  GetExtensionUnchecked(int  index)
 		{
-			return (SpcfEntity) (Objects[checked(index + ExtensionsObjectsOffset())]);
+			return (SpcfEntity) Objects[checked(index + ExtensionsObjectsOffset())];
 		}
 
 		/// <summary>
@@ -2007,7 +2007,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (extensionType == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "extensionType", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "extensionType", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			SpcfEntityType typeOfExtension = SpcfAbstractEntityType.GetEntityType(extensionType);
@@ -2044,7 +2044,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (sourceEntity == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "sourceEntity", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "sourceEntity", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (sourceEntity.GetType() != mOwningEntity.GetType())
@@ -2058,7 +2058,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			{
 				if (sourceEntity.EntityCommon.IsNew())
 				{
-					throw new SpcfIllegalArgumentException("Cannot reconcile new " + SafeDisplayName + " from new source " + sourceEntity.EntityCommon.SafeDisplayName, 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+					throw new SpcfIllegalArgumentException("Cannot reconcile new " + SafeDisplayName + " from new source " + sourceEntity.EntityCommon.SafeDisplayName, 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 				}
 
 				mUniqueId = sourceEntity.Id;
@@ -2073,60 +2073,60 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
 			if (sourceEntity.EntityCommon.IsNew())
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from new " + sourceEntity.EntityCommon.SafeDisplayName, 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from new " + sourceEntity.EntityCommon.SafeDisplayName, 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			SpcfUniqueId sourceUid = sourceEntity.Id;
 			if (sourceUid == null)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null ID", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null ID", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 			// The id, creator and created date must match exactly. Modified date and version may
 			// only stay the same or move forward.
 			if (Id.CompareTo(sourceUid) != 0)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because unique IDs do not match", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because unique IDs do not match", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			string sourceCreatorId = sourceEntity.CreatorId;
 			if (sourceCreatorId == null)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null creator ID", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null creator ID", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 			if (string.CompareOrdinal(CreatorId, sourceCreatorId) != 0)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because creator ID values do not match", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because creator ID values do not match", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			SpcfCalendar sourceCreatedDate = sourceEntity.CreatedDate;
 			if (sourceCreatedDate == null)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null created date", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null created date", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 			if (CreatedDate.CompareTo(sourceCreatedDate) != 0)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because created dates do not match", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because created dates do not match", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			string sourceModifierId = sourceEntity.ModifierId;
 			if (sourceModifierId == null)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null modifier ID", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null modifier ID", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			SpcfCalendar sourceModifiedDate = sourceEntity.ModifiedDate;
 			if (sourceModifiedDate == null)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null modified date", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because source Entity has null modified date", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 			if (ModifiedDate.CompareTo(sourceModifiedDate) > 0)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because first Entity has modified date later than second Entity", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because first Entity has modified date later than second Entity", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			if (Version > sourceEntity.Version)
 			{
-				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because first Entity has version greater than second Entity", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfIllegalArgumentException("Cannot reconcile previously saved " + SafeDisplayName + " from previously saved " + sourceEntity.EntityCommon.SafeDisplayName + " because first Entity has version greater than second Entity", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			mModifierId = sourceEntity.ModifierId;
@@ -2166,7 +2166,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				ISpcfNonGenericDataList entities = (ISpcfNonGenericDataList)propertyValue;
 
 				int size = entities.Size;
-				for (int i = 0; i < size; i = checked(i + 1))
+				for (int i = 0; i < size; ++i)
 				{
 					Visit((SpcfEntity)entities.ItemGet(i), visitor, inMemoryOnly, cycleDetector, depth, metadataAccessDelegate);
 				}
@@ -2176,7 +2176,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				ISpcfNonGenericDataList entities = (ISpcfNonGenericDataList)propertyValue;
 
 				int size = entities.Size;
-				for (int i = 0; i < size; i = checked(i + 1))
+				for (int i = 0; i < size; ++i)
 				{
 					Visit((SpcfEntity)entities.ItemGet(i), visitor, inMemoryOnly, cycleDetector, depth, metadataAccessDelegate);
 				}
@@ -2204,7 +2204,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				ISpcfNonGenericDataList objects = (ISpcfNonGenericDataList)propertyValue;
 
 				int size = objects.Size;
-				for (int i = 0; i < size; i = checked(i + 1))
+				for (int i = 0; i < size; ++i)
 				{
 					Object obj = objects.ItemGet(i);
 					if (IsUnvisitedObject(obj, cycleDetector))
@@ -2218,7 +2218,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				ISpcfNonGenericDataList objects = (ISpcfNonGenericDataList)propertyValue;
 
 				int size = objects.Size;
-				for (int i = 0; i < size; i = checked(i + 1))
+				for (int i = 0; i < size; ++i)
 				{
 					Object obj = objects.ItemGet(i);
 					if (IsUnvisitedObject(obj, cycleDetector))
@@ -2332,7 +2332,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 					else
 					{
 						// Load of uninitialized proxy
-						bool isMetamodelDynamicOrUnmodifiable = true;
+						bool isMutable = true;
 						if (entity.IsMetamodel())
 						{
 							if (entity is SpcfAbstractEntityType)
@@ -2340,20 +2340,20 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 								SpcfAbstractEntityType type = (SpcfAbstractEntityType) entity;
 
 								if (type.IsUnmodifiable())
-									isMetamodelDynamicOrUnmodifiable = false;
+									isMutable = false;
 							}
 							else
 							{
 								SpcfAbstractPropertyDefinition property = (SpcfAbstractPropertyDefinition) entity;
 
 								if (property.IsUnmodifiable())
-									isMetamodelDynamicOrUnmodifiable = false;
+									isMutable = false;
 							}
 						}
 
 						/* This needs to skip all unmodifiable DDD entities (instance defs plus property defs underneath them), all of which are static.
 						 */
-						if (inMemoryOnly == false || (isMetamodelDynamicOrUnmodifiable && metadataAccessDelegate.IsInitialized(value)))
+						if (inMemoryOnly == false || (isMutable && metadataAccessDelegate.IsInitialized(value)))
 						{
 							visitor.ValidateProperty(entity, propertyDefinition, value);
 
@@ -2471,7 +2471,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 			if (visitor == null)
 			{
-				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "visitor", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "visitor", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 
 			Visit(mOwningEntity, visitor, inMemoryOnly, SpcfHashMap<object, object>.CreateInstance<object, object>(), 0, MetadataAccessDelegate);
@@ -2483,8 +2483,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		/// </summary>
 		internal static void  Visit(SpcfList<SpcfEntity>  entities, ISpcfEntityVisitor  visitor, bool  inMemoryOnly)
 		{
-			SpcfParamValidator.CheckIsNotNull(entities, "entities", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
-			SpcfParamValidator.CheckIsNotNull(visitor, "visitor", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+			SpcfParamValidator.CheckIsNotNull(entities, "entities", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
+			SpcfParamValidator.CheckIsNotNull(visitor, "visitor", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 
 			SpcfHashMap<object, object> cycleDetector = SpcfHashMap<object, object>.CreateInstance<object, object>();
 
@@ -2521,7 +2521,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		   {
 			   if (sMetadataAccessDelegate == null)
 			   {
-				   throw new SpcfNotInitializedException("Metadata Access Delegate", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				   throw new SpcfNotInitializedException("Metadata Access Delegate", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			   }
 			   return sMetadataAccessDelegate;
 		   }
@@ -2533,7 +2533,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		   {
 			   if (sPropertyLogicDelegate == null)
 			   {
-				   throw new SpcfNotInitializedException("Property logic Delegate", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				   throw new SpcfNotInitializedException("Property logic Delegate", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			   }
 			   return sPropertyLogicDelegate;
 		   }
@@ -2562,8 +2562,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		{
 		   get
 		   {
-			   string result = mDebugId;
-			   if (result == null)
+			   if (mDebugId == null)
 				   mDebugId = SpcfUniqueId.GenerateRandomUniqueId().ToString();
 
 			   return mDebugId;
@@ -2599,7 +2598,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		   {
 			   if (value == null)
 			   {
-				   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "owningEntity", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "owningEntity", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			   }
 
 			   if (mOwningEntity != null)
@@ -2644,7 +2643,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		   {
 			   if (value == null)
 			   {
-				   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "dynamicSpecialization", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "dynamicSpecialization", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			   }
 
 			   // Dynamic Specialization in Extension means setting it on extended instance
@@ -2673,7 +2672,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			   {
 				   if (value == null)
 				   {
-					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "Dynamic Specialization Type ID", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "Dynamic Specialization Type ID", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 				   }
 
 				   if (mDynamicSpecializationTypeId.CompareTo(value) != 0)
@@ -2759,7 +2758,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			   {
 				   if (value == null)
 				   {
-					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "uniqueId", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "uniqueId", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 				   }
 
 				   if (mUniqueId.CompareTo(value) != 0)
@@ -2785,7 +2784,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		/// <summary>
 		/// -1 means no realm, as used when VPD is not configured.
 		/// </summary>
-		private long  mRealmId = Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity.SpcfEntityCommon.sVpdDefaultRealmId;
+		private long  mRealmId = sVpdDefaultRealmId;
 
 		internal long  RealmId
 		{
@@ -2847,7 +2846,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			   {
 				   if (value == null)
 				   {
-					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "creatorId", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "creatorId", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 				   }
 
 				   if (string.CompareOrdinal(mCreatorId, value) != 0)
@@ -2887,7 +2886,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			   {
 				   if (value == null)
 				   {
-					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "createdDate", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "createdDate", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 				   }
 
 				   if (mCreatedDate.CompareTo(value) != 0)
@@ -2919,7 +2918,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			   {
 				   if (value == null)
 				   {
-					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "modifierId", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "modifierId", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 				   }
 			   }
 
@@ -2955,7 +2954,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			   {
 				   if (value == null)
 				   {
-					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "modifiedDate", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+					   throw new SpcfArgumentNullException(SafeDisplayNameSuffixed + "modifiedDate", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 				   }
 
 				   // The modified date may move forward or stay the same, but never backward.
@@ -2992,7 +2991,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			   // The version never decreases, even during load. Setting it always marks it as set.
 			   if (value < mVersion)
 			   {
-				   throw new SpcfArgumentOutOfRangeException(SafeDisplayNameSuffixed + "version is less than existing version", value.ToString(), 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				   throw new SpcfArgumentOutOfRangeException(SafeDisplayNameSuffixed + "version is less than existing version", value.ToString(), 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			   }
 
 			   mVersion = value;
@@ -3025,7 +3024,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			   {
 				   if (value)
 				   {
-					   throw new SpcfIllegalStateException("Cannot enable executing delegated Property logic in " + SafeDisplayName + " when Property logic delegate is not set", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+					   throw new SpcfIllegalStateException("Cannot enable executing delegated Property logic in " + SafeDisplayName + " when Property logic delegate is not set", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 				   }
 			   }
 
@@ -3078,7 +3077,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			   SpcfPropertyDefinition extendsProperty = InstanceDefinition.ExtendsPropertyDefinition;
 			   if (extendsProperty == null)
 			   {
-				   throw new SpcfIllegalArgumentException("Cannot set " + value.EntityCommon.SafeDisplayName + " as extended Entity because " + SafeDisplayName + " is not an Extension", 0, 0, ((SpcfIdentifierEnum)((SpcfArchitectureModuleEnum)SpcfArchitectureModuleEnum.DataAccess)).Id);
+				   throw new SpcfIllegalArgumentException("Cannot set " + value.EntityCommon.SafeDisplayName + " as extended Entity because " + SafeDisplayName + " is not an Extension", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			   }
 
 			   mExtendedEntity = value;

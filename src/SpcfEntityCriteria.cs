@@ -1,5 +1,4 @@
 using System;
-using cs = System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Intuit.Jalrato.Foundations.Portability;
@@ -58,7 +57,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 			if (mAbstractEntityType == null) {
 				throw new SpcfUndefinedTypeException("Specified criteria '" + cls.FullName
 				                                  + "' is for a subclass of Entity, but the"
-				                                  + " subclass has no defining metadata");			}
+				                                  + " subclass has no defining metadata");
+			}
 		}
 
 		/**
@@ -83,12 +83,12 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 			// This runs inside the base constructor call, so a null or customizing type is
 			// rejected before the base class is built.
 			SpcfParamValidator.CheckIsNotNull(dynamicEntityType, "dynamicEntityType", 0, 0,
-			                               ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+			                               SpcfArchitectureModuleEnum.DataAccess.Id);
 			if (dynamicEntityType.IsCustomization()) {
 				throw new SpcfInvalidOperationException(dynamicEntityType.SafeDisplayName +
 				                                     " cannot be used to create Entity criteria"
 				                                     + " because it is a customizing type", 0, 0,
-				                                     ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+				                                     SpcfArchitectureModuleEnum.DataAccess.Id);
 			}
 			return dynamicEntityType.ActualSpecializedType;
 		}
@@ -141,7 +141,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 		private SpcfAbstractPropertyDefinition ResolvePropertyDefinition(SpcfBasicPropertyId basicPropertyId) {
 			// Check for valid inputs.
 
-			SpcfParamValidator.CheckIsNotNull(basicPropertyId, "basicPropertyId", 0, 0, ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+			SpcfParamValidator.CheckIsNotNull(basicPropertyId, "basicPropertyId", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 
 			// Resolve the Property Definition.
 
@@ -152,10 +152,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 			Boolean isExtensionProperty = (basicPropertyId is SpcfExtensionPropertyId);
 			if (isExtensionProperty && !isEntityTypeAnExtension) {
 				throw new SpcfIllegalArgumentException("Cannot only use Extension Property IDs in queries on"
-				                                    + " Extensions", 0, 0, ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+				                                    + " Extensions", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			}            
 			String lookupName = basicPropertyId.InternalName;
-			if ((isEntityTypeAnExtension) && (!isExtensionProperty)) {
+			if (isEntityTypeAnExtension && !isExtensionProperty) {
 				String modelAlias = queryType.ModelAlias;
 				// When no model alias is set, the simple model name is used to build the extension
 				// lookup name.
@@ -194,7 +194,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 			// Check for valid inputs.
 
 			SpcfParamValidator.CheckIsNotNull(order, "order", 0, 0,
-			                               ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+			                               SpcfArchitectureModuleEnum.DataAccess.Id);
 
 			// Resolving also rejects unknown or misplaced property IDs before the order is stored.
 			SpcfBasicPropertyId propertyId = order.PropertyId;
@@ -225,7 +225,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 			// Check for valid inputs.
 
 			SpcfParamValidator.CheckIsNotNull(orders, "orders", 0, 0,
-			                               ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+			                               SpcfArchitectureModuleEnum.DataAccess.Id);
 
 			// Orders are added one at a time, so if a later one is invalid, the earlier ones are
 			// already added.
@@ -247,7 +247,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 		public sealed override void AddPath(SpcfPath path) {
 			// Check for valid inputs.
 
-			SpcfParamValidator.CheckIsNotNull(path, "path", 0, 0, ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+			SpcfParamValidator.CheckIsNotNull(path, "path", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 
 			// Validate the path.
 
@@ -282,7 +282,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 			// Check for valid inputs.
 
 			SpcfParamValidator.CheckIsNotNull(paths, "paths", 0, 0,
-			                               ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+			                               SpcfArchitectureModuleEnum.DataAccess.Id);
 
 			// As with orders, the paths before a failing one stay added.
 			foreach (SpcfPath path in paths) {
@@ -320,7 +320,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 		private void ValidateExpression(ISpcfExpression expression) {
 			// Check for valid inputs.
 
-			SpcfParamValidator.CheckIsNotNull(expression, "expression", 0, 0, ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+			SpcfParamValidator.CheckIsNotNull(expression, "expression", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 
 			// Validate the expression.
 
@@ -418,11 +418,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 				// Recursively call this method to validate the non-logical
 				// expressions of the logical expression.
 
-				SpcfLogicalExpression ore = (SpcfLogicalExpression)expression;
+				SpcfLogicalExpression logicalExpression = (SpcfLogicalExpression)expression;
 				// Both sides are validated before the node is counted. If a child fails part-way,
 				// any counts already made by earlier leaves are kept.
-				ValidateExpression(ore.Lhs);
-				ValidateExpression(ore.Rhs);
+				ValidateExpression(logicalExpression.Lhs);
+				ValidateExpression(logicalExpression.Rhs);
 				return;
 			} else {
 				// It must be a not expression.
@@ -488,7 +488,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 			// Each expression is validated and added in turn, so if a later one fails, the earlier
 			// ones are already added.
 			SpcfParamValidator.CheckIsNotNull(expressions, "expressions", 0, 0,
-			                               ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+			                               SpcfArchitectureModuleEnum.DataAccess.Id);
 
 			foreach (ISpcfExpression expression in expressions) {
 				// Call AddExpression to ensure the expression gets validated.
@@ -519,9 +519,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 				}
 			} else if (expression is SpcfLogicalExpression) {
 				// Recursively call this method to unregister the non-logical expressions of the logical expression.
-				SpcfLogicalExpression ore = (SpcfLogicalExpression)expression;
-				UnregisterExpression(ore.Lhs);
-				UnregisterExpression(ore.Rhs);
+				SpcfLogicalExpression logicalExpression = (SpcfLogicalExpression)expression;
+				UnregisterExpression(logicalExpression.Lhs);
+				UnregisterExpression(logicalExpression.Rhs);
 			} else {
 				// It must be a not expression.
 				UnregisterExpression(((SpcfNotExpression)expression).Rhs);
@@ -533,7 +533,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 		/// expression.
 		/// </summary>
 		public sealed override void RemoveExpression(ISpcfExpression expression) {
-			SpcfParamValidator.CheckIsNotNull(expression, "expression", 0, 0, ((SpcfIdentifierEnum)SpcfArchitectureModuleEnum.DataAccess).Id);
+			SpcfParamValidator.CheckIsNotNull(expression, "expression", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 			UnregisterExpression(expression);
 			base.RemoveExpression(expression);
 		}

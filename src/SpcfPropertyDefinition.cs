@@ -18,7 +18,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		internal SpcfPropertyDefinition() : 
 			base()
 		{
-			return;
 		}
 		
 		public override bool IsDynamic()

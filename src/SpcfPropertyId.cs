@@ -176,7 +176,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
       internal Boolean IsPropertyDefinitionSet()
         {
-          return !(mPropertyDefinition == null);
+          return mPropertyDefinition != null;
         }
     }
 }
