@@ -167,7 +167,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
             if (secondString == null) {
                 return false;
             }
-            return (string.CompareOrdinal(firstString, secondString) == 0);
+            return string.CompareOrdinal(firstString, secondString) == 0;
         }
 
         /// <summary>
@@ -436,9 +436,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
             while (iterator.HasNext()) {
                 SpcfAbstractEntityType entityType = iterator.Next();
                 if (!entityType.IsDynamic()) {
-                    SpcfEntityType item = (SpcfEntityType)entityType;
-                    directCustomizationsMap.Add(item, new Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfDynamicEntityType>());
-                    inheritedCustomizationsMap.Add(item, new Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfDynamicEntityType>());
+                    SpcfEntityType staticEntityType = (SpcfEntityType)entityType;
+                    directCustomizationsMap.Add(staticEntityType, new Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfDynamicEntityType>());
+                    inheritedCustomizationsMap.Add(staticEntityType, new Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfDynamicEntityType>());
                 }
             }
 
@@ -463,9 +463,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
             while (iterator.HasNext()) {
                 SpcfAbstractEntityType entityType = iterator.Next();
                 if (!entityType.IsDynamic()) {
-                    SpcfEntityType item = (SpcfEntityType)entityType;
-                    Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfDynamicEntityType> inheritedCustomizingTypes = inheritedCustomizationsMap.GetItem(item);
-                    Intuit.Jalrato.Foundations.Portability.Collections.ISpcfIterator<SpcfAbstractEntityType> typeIterator = item.InheritancePath.Iterator;
+                    SpcfEntityType staticEntityType = (SpcfEntityType)entityType;
+                    Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfDynamicEntityType> inheritedCustomizingTypes = inheritedCustomizationsMap.GetItem(staticEntityType);
+                    Intuit.Jalrato.Foundations.Portability.Collections.ISpcfIterator<SpcfAbstractEntityType> typeIterator = staticEntityType.InheritancePath.Iterator;
                     while (typeIterator.HasNext()) {
                         SpcfEntityType inheritedEntityType = (SpcfEntityType)typeIterator.Next();
                         Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfDynamicEntityType> directCustomizingTypes = directCustomizationsMap.GetItem(inheritedEntityType);
@@ -478,17 +478,17 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
             }
 
             // explore all properties
-            Intuit.Jalrato.Foundations.Portability.Collections.ISpcfIterator<SpcfEntityType> allEntityTypehasNext = inheritedCustomizationsMap.KeyList.Iterator;
+            Intuit.Jalrato.Foundations.Portability.Collections.ISpcfIterator<SpcfEntityType> entityTypesIterator = inheritedCustomizationsMap.KeyList.Iterator;
             Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfAbstractPropertyDefinition> definitions = null;
-            while (allEntityTypehasNext.HasNext()) {
-                SpcfEntityType entityType = allEntityTypehasNext.Next();
+            while (entityTypesIterator.HasNext()) {
+                SpcfEntityType entityType = entityTypesIterator.Next();
                 Intuit.Jalrato.Foundations.Portability.Collections.SpcfHashMap<string, Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfAbstractPropertyDefinition>> propertyDefinitionsMap = new Intuit.Jalrato.Foundations.Portability.Collections.SpcfHashMap<string, Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfAbstractPropertyDefinition>>();
 
                 // load up definitions seen in static hierarchy
                 definitions = null;
-                Intuit.Jalrato.Foundations.Portability.Collections.ISpcfIterator<SpcfAbstractEntityType> inheritanceHasNext = entityType.InheritancePath.Iterator;
-                while (inheritanceHasNext.HasNext()) {
-                    SpcfAbstractEntityType supertype = inheritanceHasNext.Next();
+                Intuit.Jalrato.Foundations.Portability.Collections.ISpcfIterator<SpcfAbstractEntityType> inheritancePathIterator = entityType.InheritancePath.Iterator;
+                while (inheritancePathIterator.HasNext()) {
+                    SpcfAbstractEntityType supertype = inheritancePathIterator.Next();
                     Intuit.Jalrato.Foundations.Portability.Collections.ISpcfIterator<SpcfPropertyDefinition> propertyIterator = supertype.PropertyDefinitions.Iterator;
                     while (propertyIterator.HasNext()) {
                         SpcfPropertyDefinition definition = propertyIterator.Next();
@@ -546,9 +546,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
             }
 
             // report entity types that are directly customized more than once
-            allEntityTypehasNext = directCustomizationsMap.KeyList.Iterator;
-            while (allEntityTypehasNext.HasNext()) {
-                SpcfEntityType entityType = allEntityTypehasNext.Next();
+            entityTypesIterator = directCustomizationsMap.KeyList.Iterator;
+            while (entityTypesIterator.HasNext()) {
+                SpcfEntityType entityType = entityTypesIterator.Next();
                 Intuit.Jalrato.Foundations.Portability.Collections.SpcfArrayList<SpcfDynamicEntityType> directCustomizingTypes = directCustomizationsMap.GetItem(entityType);
                 // When a type has more than one direct customization, every one of them is
                 // reported and marked bad, not just the extra ones. Two customizations of the same

@@ -1,5 +1,4 @@
 using System;
-using cs = System;
 using Intuit.Jalrato.Foundations.Portability.Collections;
 namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
 	/**

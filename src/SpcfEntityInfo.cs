@@ -1,5 +1,4 @@
 using System;
-using cs = System;
 using Intuit.Jalrato.Foundations.Portability;
 using Intuit.Jalrato.Foundations.Portability.Collections;
 using Intuit.Jalrato.Foundations.Subsystem.DataAccess.Util;

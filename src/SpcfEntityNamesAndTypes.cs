@@ -512,8 +512,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             String fullClassName = fullModelName + "." + fullTypeName;
 
             String portableRepresentation = SpcfClass.PortableRepresentation(fullClassName, assemblyName);
-            Type result = SpcfClass.GetType(portableRepresentation);
-            return result;
+            return SpcfClass.GetType(portableRepresentation);
         }
         
         /// <summary>
@@ -595,8 +594,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 fullClassName += '+' + simpleTypeName + PropertyIdNestedClassNameSuffix;
 
             String portableRepresentation = SpcfClass.PortableRepresentation(fullClassName, assemblyName);
-            Type result = SpcfClass.GetType(portableRepresentation);
-            return result;
+            return SpcfClass.GetType(portableRepresentation);
         }
 
         /// <summary>
@@ -734,8 +732,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 // The pattern admits any run of digits, so a version too large for an int makes
                 // Convert.ToInt32 throw OverflowException. Leading zeros are accepted, so "007"
                 // yields 7.
-                int versionValue = Convert.ToInt32(versionIdentifier);
-                return versionValue;
+                return Convert.ToInt32(versionIdentifier);
             }
             throw new SpcfInvalidSyntaxException("'" + typeString + "' is not a valid type string");
         }
@@ -823,14 +820,14 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     // right after it.
                     for (int i = result.Length - 1; i >= 0; i--)
                     {
-                        String chAti = "" + workingCopy.CharAt(i);
-                        if (String.CompareOrdinal(chAti, ".") == 0)
+                        String character = "" + workingCopy.CharAt(i);
+                        if (String.CompareOrdinal(character, ".") == 0)
                         {
                             if (lastCharWasDot)
                             {
-                                int secondI = i + 1;
-                                String chAtSecondI = "" + workingCopy.CharAt(secondI);
-                                workingCopy.Replace(secondI, secondI + 1, SpcfStringUtil.ToLowerCase(chAtSecondI));
+                                int nextIndex = i + 1;
+                                String nextCharacter = "" + workingCopy.CharAt(nextIndex);
+                                workingCopy.Replace(nextIndex, nextIndex + 1, SpcfStringUtil.ToLowerCase(nextCharacter));
                             }
                             else
                                 lastCharWasDot = true;

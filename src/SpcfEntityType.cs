@@ -1013,7 +1013,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			
 			foreach (SpcfField field in classProperties)
 			{
-				// Get the value of the static field corresponding to fld.
+				// Get the value of the static field corresponding to field.
 				SpcfClass fieldType = field.FieldType;
 
 				// Only fields whose declared type is exactly the Property IDs class count as

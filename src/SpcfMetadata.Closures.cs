@@ -472,18 +472,18 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
             // because the converter's permanent understanding (about the static model) is expected to be strictly additive
 
-            ISpcfIterator<SpcfPair<SpcfAbstractEntityType, ISpcfDataList<SpcfDynamicEntityType>>> propertyDefinitionsIter =
+            ISpcfIterator<SpcfPair<SpcfAbstractEntityType, ISpcfDataList<SpcfDynamicEntityType>>> closuresIter =
                 mEntityTypesToCustomizingTypesClosures.Iterator;
 
-            while (propertyDefinitionsIter.HasNext())
+            while (closuresIter.HasNext())
             {
-                SpcfPair<SpcfAbstractEntityType, ISpcfDataList<SpcfDynamicEntityType>> propertyDefinitionEntry =
-                    propertyDefinitionsIter.Next();
+                SpcfPair<SpcfAbstractEntityType, ISpcfDataList<SpcfDynamicEntityType>> closureEntry =
+                    closuresIter.Next();
 
-                SpcfAbstractEntityType type = propertyDefinitionEntry.KeyItem;
+                SpcfAbstractEntityType type = closureEntry.KeyItem;
 
                 // Customizing types for this abstract entity type's inheritance path
-                ISpcfDataList<SpcfDynamicEntityType> closureMembers = propertyDefinitionEntry.ValueItem;
+                ISpcfDataList<SpcfDynamicEntityType> closureMembers = closureEntry.ValueItem;
 
                 ISpcfIterator<SpcfDynamicEntityType> typeIter = closureMembers.Iterator;
 

@@ -323,9 +323,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             bool customizedTransitively = false;
             ISpcfDataList<SpcfDynamicEntityType> customizingTypesClosureRealmScoped = null;
             ISpcfDataList<SpcfDynamicEntityType> customizingTypesClosure = null;
-            ISpcfIterator<SpcfDynamicEntityType> iterator2 = null;
-            SpcfDynamicEntityType dynamicallySpecializingType = null;
-            SpcfDynamicEntityType customizingType2 = null;
+            ISpcfIterator<SpcfDynamicEntityType> customizingIter = null;
+            SpcfDynamicEntityType globalCustomizingType = null;
+            SpcfDynamicEntityType ownCustomizingType = null;
             // Customizing types that customize the passed type directly are skipped, so this
             // closure lists only types that customize it indirectly. Entries from the global
             // dynamic metadata come first, then the realm's own.
@@ -336,11 +336,11 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     customizingTypesClosure = mGlobalDynamicMetadataRef.GetCustomizingTypesClosure(entityType);
                     if (customizingTypesClosure != null)
                     {
-                        iterator2 = customizingTypesClosure.Iterator;
-                        while (iterator2.HasNext())
+                        customizingIter = customizingTypesClosure.Iterator;
+                        while (customizingIter.HasNext())
                         {
-                            dynamicallySpecializingType = iterator2.Next();
-                            if (!dynamicallySpecializingType.Customizes.Equals(abstractEntityType))
+                            globalCustomizingType = customizingIter.Next();
+                            if (!globalCustomizingType.Customizes.Equals(abstractEntityType))
                             {
                                 // The list is created lazily, so it stays null when every entry
                                 // was filtered out. It is null-checked below to set
@@ -349,7 +349,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                                 {
                                     customizingTypesClosureRealmScoped = SpcfDataListFactory.CreateInstance<SpcfDynamicEntityType>();
                                 }
-                                customizingTypesClosureRealmScoped.Add(dynamicallySpecializingType);
+                                customizingTypesClosureRealmScoped.Add(globalCustomizingType);
                             }
                         }
                     }
@@ -358,17 +358,17 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 customizingTypesClosure = mEntityTypesToCustomizingTypesClosures.GetItem(entityType);
                 if (customizingTypesClosure != null)
                 {
-                    iterator2 = customizingTypesClosure.Iterator;
-                    while (iterator2.HasNext())
+                    customizingIter = customizingTypesClosure.Iterator;
+                    while (customizingIter.HasNext())
                     {
-                        customizingType2 = iterator2.Next();
-                        if (!customizingType2.Customizes.Equals(abstractEntityType))
+                        ownCustomizingType = customizingIter.Next();
+                        if (!ownCustomizingType.Customizes.Equals(abstractEntityType))
                         {
                             if (customizingTypesClosureRealmScoped == null)
                             {
                                 customizingTypesClosureRealmScoped = SpcfDataListFactory.CreateInstance<SpcfDynamicEntityType>();
                             }
-                            customizingTypesClosureRealmScoped.Add(customizingType2);
+                            customizingTypesClosureRealmScoped.Add(ownCustomizingType);
                         }
                     }
                 }
@@ -405,7 +405,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 Debug(2, "customizes                 : " + abstractEntityType.Customizes.TypeName());
             }
 
-            ISpcfIterator<SpcfAbstractEntityType> iterator3;
+            ISpcfIterator<SpcfAbstractEntityType> compositionChildIter;
             if (abstractEntityType.HasCompositionChildren())
             {
                 if (abstractEntityType.CompositionChildren.Size == 1)
@@ -415,22 +415,22 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 else
                 {
                     Debug(2, "has composition children:");
-                    iterator3 = abstractEntityType.CompositionChildren.Iterator;
-                    while (iterator3.HasNext())
+                    compositionChildIter = abstractEntityType.CompositionChildren.Iterator;
+                    while (compositionChildIter.HasNext())
                     {
-                        Debug(3, iterator3.Next().TypeName());
+                        Debug(3, compositionChildIter.Next().TypeName());
                     }
                 }
             }
 
-            ISpcfIterator<SpcfEntityType> iterator4;
+            ISpcfIterator<SpcfEntityType> specializingIter;
             if (specializingTypes != null)
             {
                 Debug(2, "is specialized by:");
-                iterator4 = specializingTypes.Iterator;
-                while (iterator4.HasNext())
+                specializingIter = specializingTypes.Iterator;
+                while (specializingIter.HasNext())
                 {
-                    Debug(3, iterator4.Next().TypeName());
+                    Debug(3, specializingIter.Next().TypeName());
                 }
             }
 
@@ -444,25 +444,25 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 }
             }
 
-            ISpcfIterator<SpcfEntityType> iterator5;
+            ISpcfIterator<SpcfEntityType> extendingIter;
             if (extendingTypes != null)
             {
                 Debug(2, "is extended by:");
-                iterator5 = extendingTypes.Iterator;
-                while (iterator5.HasNext())
+                extendingIter = extendingTypes.Iterator;
+                while (extendingIter.HasNext())
                 {
-                    Debug(3, iterator5.Next().TypeName());
+                    Debug(3, extendingIter.Next().TypeName());
                 }
             }
 
-            ISpcfIterator<SpcfEntityType> iterator6;
+            ISpcfIterator<SpcfEntityType> extendingClosureIter;
             if (extendingTypesClosure != null)
             {
                 Debug(2, "is extended transitively by:");
-                iterator6 = extendingTypesClosure.Iterator;
-                while (iterator6.HasNext())
+                extendingClosureIter = extendingTypesClosure.Iterator;
+                while (extendingClosureIter.HasNext())
                 {
-                    Debug(3, iterator6.Next().TypeName());
+                    Debug(3, extendingClosureIter.Next().TypeName());
                 }
             }
 
@@ -474,24 +474,24 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             if (customizingTypesClosureRealmScoped != null)
             {
                 Debug(2, "is customized transitively by:");
-                iterator2 = customizingTypesClosureRealmScoped.Iterator;
-                while (iterator2.HasNext())
+                customizingIter = customizingTypesClosureRealmScoped.Iterator;
+                while (customizingIter.HasNext())
                 {
-                    Debug(3, iterator2.Next().TypeName());
+                    Debug(3, customizingIter.Next().TypeName());
                 }
             }
 
             // This shows properties inherited from non-extension ancestors. Properties defined by
             // extension types are left out here and printed per extension further down.
             ISpcfDataList<SpcfPropertyDefinition> properties = null;
-            ISpcfIterator<SpcfPropertyDefinition> iterator7 = null;
+            ISpcfIterator<SpcfPropertyDefinition> propertyIter = null;
             bool firstTime = true;
 
             properties = abstractEntityType.PropertyDefinitionsClosure;
-            iterator7 = properties.Iterator;
-            while (iterator7.HasNext())
+            propertyIter = properties.Iterator;
+            while (propertyIter.HasNext())
             {
-                SpcfPropertyDefinition propertyDefinition = iterator7.Next();
+                SpcfPropertyDefinition propertyDefinition = propertyIter.Next();
                 SpcfAbstractEntityType definingEntityType = propertyDefinition.DefiningEntityType;
                 if (!definingEntityType.IsExtension() && !definingEntityType.Equals(abstractEntityType))
                 {
@@ -510,35 +510,35 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             if (properties.Size > 0)
             {
                 Debug(2, "Property Definitions:");
-                iterator7 = properties.Iterator;
-                while (iterator7.HasNext())
+                propertyIter = properties.Iterator;
+                while (propertyIter.HasNext())
                 {
-                    DumpPropertyDefinition(iterator7.Next());
+                    DumpPropertyDefinition(propertyIter.Next());
                 }
             }
 
-            ISpcfIterator<SpcfEntityType> iterator8;
+            ISpcfIterator<SpcfEntityType> extensionIter;
             SpcfEntityType entityTypeReference;
-            ISpcfIterator<SpcfPropertyDefinition> iterator9;
+            ISpcfIterator<SpcfPropertyDefinition> extensionPropertyIter;
             // Each type in the transitive extension closure gets its own section with only the
             // properties that type defines.
             if (extendingTypesClosure != null)
             {
-                iterator8 = extendingTypesClosure.Iterator;
-                while (iterator8.HasNext())
+                extensionIter = extendingTypesClosure.Iterator;
+                while (extensionIter.HasNext())
                 {
-                    entityTypeReference = iterator8.Next();
+                    entityTypeReference = extensionIter.Next();
                     Debug(2, "Extension " + entityTypeReference.TypeName() + " Property Definitions:");
-                    iterator9 = entityTypeReference.PropertyDefinitions.Iterator;
-                    while (iterator9.HasNext())
+                    extensionPropertyIter = entityTypeReference.PropertyDefinitions.Iterator;
+                    while (extensionPropertyIter.HasNext())
                     {
-                        DumpPropertyDefinition(iterator9.Next());
+                        DumpPropertyDefinition(extensionPropertyIter.Next());
                     }
                 }
             }
 
             ISpcfDataList<SpcfDynamicPropertyDefinition> dynamicProperties = null;
-            ISpcfIterator<SpcfDynamicPropertyDefinition> iterator10 = null;
+            ISpcfIterator<SpcfDynamicPropertyDefinition> dynamicPropertyIter = null;
             ISpcfDataList<SpcfDynamicPropertyDefinition> dynamicPropertiesRealmScoped = null;
 
             // This mirrors the filter used for customizedTransitively: custom fields from types
@@ -555,10 +555,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     dynamicPropertiesRealmScoped = mGlobalDynamicMetadataRef.GetCustomizingPropertyDefinitionsClosure(entityType);
                     if (dynamicPropertiesRealmScoped != null)
                     {
-                        iterator10 = dynamicPropertiesRealmScoped.Iterator;
-                        while (iterator10.HasNext())
+                        dynamicPropertyIter = dynamicPropertiesRealmScoped.Iterator;
+                        while (dynamicPropertyIter.HasNext())
                         {
-                            SpcfDynamicPropertyDefinition dynamicPropertyDefinition = iterator10.Next();
+                            SpcfDynamicPropertyDefinition dynamicPropertyDefinition = dynamicPropertyIter.Next();
                             if (!dynamicPropertyDefinition.DefiningEntityType.Customizes.Equals(abstractEntityType))
                             {
                                 if (firstTime)
@@ -575,10 +575,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 dynamicPropertiesRealmScoped = mEntityTypesToCustomizingPropertyDefinitionsClosures.GetItem(entityType);
                 if (dynamicPropertiesRealmScoped != null)
                 {
-                    iterator10 = dynamicPropertiesRealmScoped.Iterator;
-                    while (iterator10.HasNext())
+                    dynamicPropertyIter = dynamicPropertiesRealmScoped.Iterator;
+                    while (dynamicPropertyIter.HasNext())
                     {
-                        SpcfDynamicPropertyDefinition dynamicPropertyDefinition = iterator10.Next();
+                        SpcfDynamicPropertyDefinition dynamicPropertyDefinition = dynamicPropertyIter.Next();
                         if (!dynamicPropertyDefinition.DefiningEntityType.Customizes.Equals(abstractEntityType))
                         {
                             if (firstTime)
@@ -603,15 +603,15 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     dynamicPropertiesRealmScoped = mGlobalDynamicMetadataRef.GetCustomizingPropertyDefinitions(entityType);
                     if (dynamicPropertiesRealmScoped != null)
                     {
-                        iterator10 = dynamicPropertiesRealmScoped.Iterator;
-                        while (iterator10.HasNext())
+                        dynamicPropertyIter = dynamicPropertiesRealmScoped.Iterator;
+                        while (dynamicPropertyIter.HasNext())
                         {
                             if (firstTime)
                             {
                                 Debug(2, "Custom Fields:");
                                 firstTime = false;
                             }
-                            DumpPropertyDefinition(iterator10.Next());
+                            DumpPropertyDefinition(dynamicPropertyIter.Next());
                         }
                     }
                 }
@@ -619,15 +619,15 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 dynamicPropertiesRealmScoped = mEntityTypesToCustomizingPropertyDefinitions.GetItem(entityType);
                 if (dynamicPropertiesRealmScoped != null)
                 {
-                    iterator10 = dynamicPropertiesRealmScoped.Iterator;
-                    while (iterator10.HasNext())
+                    dynamicPropertyIter = dynamicPropertiesRealmScoped.Iterator;
+                    while (dynamicPropertyIter.HasNext())
                     {
                         if (firstTime)
                         {
                             Debug(2, "Custom Fields:");
                             firstTime = false;
                         }
-                        DumpPropertyDefinition(iterator10.Next());
+                        DumpPropertyDefinition(dynamicPropertyIter.Next());
                     }
                 }
             }
@@ -639,10 +639,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             if (abstractEntityType.IsCustomization())
             {
                 dynamicProperties = abstractEntityType.DynamicPropertyDefinitions;
-                iterator10 = dynamicProperties.Iterator;
-                while (iterator10.HasNext())
+                dynamicPropertyIter = dynamicProperties.Iterator;
+                while (dynamicPropertyIter.HasNext())
                 {
-                    SpcfDynamicPropertyDefinition dynamicPropertyDefinition = iterator10.Next();
+                    SpcfDynamicPropertyDefinition dynamicPropertyDefinition = dynamicPropertyIter.Next();
                     // DynamicPropertyDefinitions can also hold dynamic specialization properties,
                     // which are listed in the last section instead.
                     if (dynamicPropertyDefinition.Kind == SpcfEntityEnumerations.SpcfPropertyKind.CustomField)
@@ -661,10 +661,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             // Only inherited dynamic specialization properties are kept here; the ones defined by
             // the dumped type itself appear in the next section.
             dynamicProperties = abstractEntityType.DynamicPropertyDefinitionsClosureNoCustomizations;
-            iterator10 = dynamicProperties.Iterator;
-            while (iterator10.HasNext())
+            dynamicPropertyIter = dynamicProperties.Iterator;
+            while (dynamicPropertyIter.HasNext())
             {
-                SpcfDynamicPropertyDefinition dynamicPropertyDefinition = iterator10.Next();
+                SpcfDynamicPropertyDefinition dynamicPropertyDefinition = dynamicPropertyIter.Next();
                 if ((dynamicPropertyDefinition.Kind == SpcfEntityEnumerations.SpcfPropertyKind.DynamicSpecialization)
                     && (!dynamicPropertyDefinition.DefiningEntityType.Equals(abstractEntityType)))
                 {
@@ -679,10 +679,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
             firstTime = true;
             dynamicProperties = abstractEntityType.DynamicPropertyDefinitions;
-            iterator10 = dynamicProperties.Iterator;
-            while (iterator10.HasNext())
+            dynamicPropertyIter = dynamicProperties.Iterator;
+            while (dynamicPropertyIter.HasNext())
             {
-                SpcfDynamicPropertyDefinition dynamicPropertyDefinition = iterator10.Next();
+                SpcfDynamicPropertyDefinition dynamicPropertyDefinition = dynamicPropertyIter.Next();
                 if (dynamicPropertyDefinition.Kind == SpcfEntityEnumerations.SpcfPropertyKind.DynamicSpecialization)
                 {
                     if (firstTime)
@@ -788,23 +788,23 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             types.Add(startingPoint, null);
 
             ISpcfDataList<SpcfEntityType> specializingTypes;
-            ISpcfIterator<SpcfEntityType> iterator1;
+            ISpcfIterator<SpcfEntityType> specializingIter;
             // Static specializations exist only for non-dynamic types.
             if (!startingPoint.IsDynamic())
             {
                 specializingTypes = mGlobalStaticMetadataRef.GetSpecializingTypes(startingPoint);
                 if (specializingTypes != null)
                 {
-                    iterator1 = specializingTypes.Iterator;
-                    while (iterator1.HasNext())
+                    specializingIter = specializingTypes.Iterator;
+                    while (specializingIter.HasNext())
                     {
-                        GetAllTypesFromStartingPoint(iterator1.Next(), types);
+                        GetAllTypesFromStartingPoint(specializingIter.Next(), types);
                     }
                 }
             }
 
             ISpcfDataList<SpcfDynamicEntityType> dynamicallySpecializingTypes = null;
-            ISpcfIterator<SpcfDynamicEntityType> iterator2 = null;
+            ISpcfIterator<SpcfDynamicEntityType> dynamicallySpecializingIter = null;
             // Realm-scoped types can only have dynamic specializations in the realm's own map, so
             // the global dynamic metadata is checked only for types that are not realm-scoped.
             if (!startingPoint.IsRealmScoped())
@@ -812,10 +812,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 dynamicallySpecializingTypes = mGlobalDynamicMetadataRef.GetDynamicallySpecializingTypes(startingPoint);
                 if (dynamicallySpecializingTypes != null)
                 {
-                    iterator2 = dynamicallySpecializingTypes.Iterator;
-                    while (iterator2.HasNext())
+                    dynamicallySpecializingIter = dynamicallySpecializingTypes.Iterator;
+                    while (dynamicallySpecializingIter.HasNext())
                     {
-                        GetAllTypesFromStartingPoint(iterator2.Next(), types);
+                        GetAllTypesFromStartingPoint(dynamicallySpecializingIter.Next(), types);
                     }
                 }
             }
@@ -823,10 +823,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             dynamicallySpecializingTypes = mEntityTypesToDynamicallySpecializingTypes.GetItem(startingPoint);
             if (dynamicallySpecializingTypes != null)
             {
-                iterator2 = dynamicallySpecializingTypes.Iterator;
-                while (iterator2.HasNext())
+                dynamicallySpecializingIter = dynamicallySpecializingTypes.Iterator;
+                while (dynamicallySpecializingIter.HasNext())
                 {
-                    GetAllTypesFromStartingPoint(iterator2.Next(), types);
+                    GetAllTypesFromStartingPoint(dynamicallySpecializingIter.Next(), types);
                 }
             }
         }

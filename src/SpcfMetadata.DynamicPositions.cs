@@ -25,8 +25,8 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             ISpcfIterator<SpcfAbstractEntityType> it = CurrentGoodTypesIterator;
             while (it.HasNext())
             {
-                SpcfAbstractEntityType abstractEntityType = (SpcfAbstractEntityType)it.Next();
-                SpcfAbstractEntityType specializedEntityType = ((SpcfAbstractEntityType)abstractEntityType).Specializes;
+                SpcfAbstractEntityType abstractEntityType = it.Next();
+                SpcfAbstractEntityType specializedEntityType = abstractEntityType.Specializes;
                 if (abstractEntityType.IsDynamic()) {
 					SpcfDynamicEntityType dynamicEntityType = (SpcfDynamicEntityType) abstractEntityType;
 					if (dynamicEntityType.IsCustomization()) {
@@ -116,15 +116,14 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         }
 
         /// <summary>
-        /// Freezes each list in the collection. Every element must implement ISpcfDataCollection,
-        /// or the cast throws.
+        /// Freezes each list in the collection.
         /// </summary>
         private void DoSetListsUnmodifiable<T>(SpcfCollection<ISpcfDataList<T>> lists) where T : SpcfEntity
         {
-			SpcfParamValidator.CheckIsNotNull(lists, "lists", 0, 0, (int) SpcfArchitectureModuleEnum.DataAccess.Id);
+			SpcfParamValidator.CheckIsNotNull(lists, "lists", 0, 0, SpcfArchitectureModuleEnum.DataAccess.Id);
 
 			for (ISpcfIterator<ISpcfDataList<T>> it = lists.Iterator; it.HasNext();) {
-				((ISpcfDataCollection) it.Next()).SetUnmodifiable();
+				it.Next().SetUnmodifiable();
 			}
         }
 
@@ -140,14 +139,14 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			SpcfDynamicPropertyDefinition propertyDefinition = null;
 			int dynamicPosition = -1;
 			for (; it.HasNext();) {
-				propertyDefinition = (SpcfDynamicPropertyDefinition) it.Next();
-				if (((SpcfDynamicPropertyDefinition)propertyDefinition).HasDynamicPosition()) {
-					dynamicPosition = ((SpcfDynamicPropertyDefinition)propertyDefinition).DynamicPosition;
+				propertyDefinition = it.Next();
+				if (propertyDefinition.HasDynamicPosition()) {
+					dynamicPosition = propertyDefinition.DynamicPosition;
 					SpcfDynamicPropertyDefinition assignedPosition = assignedPositions[dynamicPosition];
 					if (assignedPosition != null) {
-						if (!((SpcfDynamicPropertyDefinition)assignedPosition).Equals(propertyDefinition)) {
-							throw new SpcfInitializationFailureException(((SpcfDynamicPropertyDefinition)propertyDefinition).SafeDisplayName + 
-                                " has assigned dynamic position " + dynamicPosition + " that is already assigned to " + ((SpcfDynamicPropertyDefinition)assignedPosition).SafeDisplayName);
+						if (!assignedPosition.Equals(propertyDefinition)) {
+							throw new SpcfInitializationFailureException(propertyDefinition.SafeDisplayName + 
+                                " has assigned dynamic position " + dynamicPosition + " that is already assigned to " + assignedPosition.SafeDisplayName);
 						}
 					} else {
 						assignedPositions[dynamicPosition] = propertyDefinition;
@@ -168,20 +167,20 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			ISpcfIterator<SpcfDynamicPropertyDefinition> it = dynamicEntityType.PersistentDynamicPropertyDefinitionsIterator;
 			SpcfDynamicPropertyDefinition propertyDefinition = null;
 			for (; it.HasNext();) {
-				propertyDefinition = (SpcfDynamicPropertyDefinition) it.Next();
-				if (!((SpcfDynamicPropertyDefinition)propertyDefinition).HasDynamicPosition()) {
+				propertyDefinition = it.Next();
+				if (!propertyDefinition.HasDynamicPosition()) {
 					bool assigned = false;
 					for (int i = assignedPositions.Length - 1; i >= 0; i--) {
 						if (assignedPositions[i] == null) {
-							((SpcfDynamicPropertyDefinition)propertyDefinition).DynamicPosition = i;
-							assignedPositions[i] = (SpcfDynamicPropertyDefinition)propertyDefinition;
+							propertyDefinition.DynamicPosition = i;
+							assignedPositions[i] = propertyDefinition;
 							assigned = true;
 							break;
 						}
 					}
 					if (!assigned) {
 						throw new SpcfInitializationFailureException(
-							"Unable to assign dynamic position to " + ((SpcfDynamicPropertyDefinition)propertyDefinition).SafeDisplayName + " because all "
+							"Unable to assign dynamic position to " + propertyDefinition.SafeDisplayName + " because all "
 							+ assignedPositions.Length + " positions are already in use");
 					}
 				}
@@ -195,7 +194,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         /// </summary>
         private void SetDynamicPositions()
         {
-            if (!(IsRealmScopedDynamic())) {
+            if (!IsRealmScopedDynamic()) {
                 return;
             }
 
@@ -219,32 +218,32 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 dynamicallySpecializingType = it.Next();
 				// Keys of this map are the only types that collect related sets. Duplicates in the
 				// post-processing list would be ignored.
-				if (!(requiredTypesNeededByAllTypes.ContainsKey(dynamicallySpecializingType))) {
+				if (!requiredTypesNeededByAllTypes.ContainsKey(dynamicallySpecializingType)) {
 					requiredTypesNeededByAllTypes.Add(dynamicallySpecializingType, SpcfHashMap<object, object>.CreateInstance<SpcfDynamicEntityType, object>());
 				}
             }
 
-            SpcfHashMap<SpcfDynamicEntityType, object> currentEmptyTypes = SpcfHashMap<object, object>.CreateInstance<SpcfDynamicEntityType, object>();
+            SpcfHashMap<SpcfDynamicEntityType, object> coveredCustomizations = SpcfHashMap<object, object>.CreateInstance<SpcfDynamicEntityType, object>();
 
             ISpcfIterator<ISpcfDataList<SpcfDynamicEntityType>> typesIt = mEntityTypesToDynamicallySpecializingTypes.ValueList.Iterator;
             ISpcfDataList<SpcfDynamicEntityType> dynamicallySpecializingTypes;
 			ISpcfIterator<SpcfDynamicEntityType> typeIt;
-            SpcfDynamicEntityType customizedDynamicType;
+            SpcfDynamicEntityType specializingDynamicType;
 
             while (typesIt.HasNext()) {
                 dynamicallySpecializingTypes = typesIt.Next();
 				typeIt = dynamicallySpecializingTypes.Iterator;
 				for (; typeIt.HasNext();) {
-					customizedDynamicType = typeIt.Next();
+					specializingDynamicType = typeIt.Next();
 					eligibleAncestors = SpcfArrayList<object>.CreateInstance<SpcfDynamicEntityType>();
 					eligibleEncountered = SpcfArrayList<object>.CreateInstance<SpcfDynamicEntityType>();
 					
                     // Walk the whole Specializes chain up from this dynamic type. A static
                     // ancestor counts only through its customizing type, and an ancestor with no
                     // dynamic counterpart adds nothing.
-                    for (specializedEntityType = customizedDynamicType; specializedEntityType != null; specializedEntityType = specializedEntityType.Specializes) {
+                    for (specializedEntityType = specializingDynamicType; specializedEntityType != null; specializedEntityType = specializedEntityType.Specializes) {
                         if(specializedEntityType.IsDynamic()) {
-                            eligibleDynamicType = ((SpcfDynamicEntityType)specializedEntityType);
+                            eligibleDynamicType = (SpcfDynamicEntityType)specializedEntityType;
                         } else {
                             eligibleDynamicType = GetCustomizingType(specializedEntityType);
                         }
@@ -257,7 +256,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 								// A customization reached through a specialization chain has
 								// already been covered here. The customization pass below skips
 								// it, so its chain is not walked twice.
-								currentEmptyTypes.Add(eligibleDynamicType, null);
+								coveredCustomizations.Add(eligibleDynamicType, null);
 							}
                         }
                     }
@@ -280,30 +279,30 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 			}
 
             ISpcfIterator<SpcfDynamicEntityType> customizingTypesIt = mEntityTypesToCustomizingTypes.ValueList.Iterator;
-            SpcfDynamicEntityType customizingTypeX;
+            SpcfDynamicEntityType chainCustomizingType;
 
             while (customizingTypesIt.HasNext()) {
-				customizingTypeX = customizingTypesIt.Next();
+				chainCustomizingType = customizingTypesIt.Next();
 				// Customizations not reached by any dynamic specialization chain still need their
 				// ancestor sets. For these, walk the chain of the type they customize.
-				if (!(currentEmptyTypes.ContainsKey(customizingTypeX))) {
+				if (!coveredCustomizations.ContainsKey(chainCustomizingType)) {
 					eligibleAncestors = SpcfArrayList<object>.CreateInstance<SpcfDynamicEntityType>();
 					eligibleEncountered = SpcfArrayList<object>.CreateInstance<SpcfDynamicEntityType>();
 
-					eligibleAncestors.Add(customizingTypeX);
-					if (requiredTypesNeededByAllTypes.ContainsKey(customizingTypeX)) {
-						eligibleEncountered.Add(customizingTypeX);
+					eligibleAncestors.Add(chainCustomizingType);
+					if (requiredTypesNeededByAllTypes.ContainsKey(chainCustomizingType)) {
+						eligibleEncountered.Add(chainCustomizingType);
 					}
 					
-					// Start at the parent of the customized type, because customizingTypeX itself
-					// was added above. customizingTypeX is reassigned inside the loop, and the map
+					// Start at the parent of the customized type, because chainCustomizingType itself
+					// was added above. chainCustomizingType is reassigned inside the loop, and the map
 					// key already checked was its first value.
-					for (specializedEntityType = customizingTypeX.Customizes.Specializes; specializedEntityType != null; specializedEntityType = specializedEntityType.Specializes) {
-						customizingTypeX = GetCustomizingType(specializedEntityType);
-						if (customizingTypeX != null) {
-							eligibleAncestors.Add(customizingTypeX);
-							if (requiredTypesNeededByAllTypes.ContainsKey(customizingTypeX)) {
-								eligibleEncountered.Add(customizingTypeX);
+					for (specializedEntityType = chainCustomizingType.Customizes.Specializes; specializedEntityType != null; specializedEntityType = specializedEntityType.Specializes) {
+						chainCustomizingType = GetCustomizingType(specializedEntityType);
+						if (chainCustomizingType != null) {
+							eligibleAncestors.Add(chainCustomizingType);
+							if (requiredTypesNeededByAllTypes.ContainsKey(chainCustomizingType)) {
+								eligibleEncountered.Add(chainCustomizingType);
 							}
 						}
 					}
@@ -368,7 +367,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
                 // For every related type, each property that has no position yet gets defaulting
                 // update statements.
-                customizingIt = (requiredTypesNeededByAllTypes.GetItem(dynamicallySpecializingType)).KeyList.Iterator;
+                customizingIt = requiredTypesNeededByAllTypes.GetItem(dynamicallySpecializingType).KeyList.Iterator;
 				for (; customizingIt.HasNext();) {
 					sortedCustomizingEntities.Add(customizingIt.Next(), null);
 				}
@@ -376,7 +375,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				ISpcfIterator<SpcfDynamicPropertyDefinition> propertyIt = dynamicallySpecializingType.PersistentDynamicPropertyDefinitionsIterator;
 				for (; propertyIt.HasNext();) {
 					SpcfDynamicPropertyDefinition propertyDefinition = propertyIt.Next();
-					if (!(propertyDefinition.HasDynamicPosition())) {
+					if (!propertyDefinition.HasDynamicPosition()) {
 						AddColumnRequiringDefaultingUpdateStatements(propertyDefinition, sortedCustomizingEntities);
 					}
 				}

@@ -351,14 +351,14 @@ internal abstract partial class SpcfMetadata {
             return true;
         }
 
-        string CustomizesString = dynamicEntityType.CustomizesTypeString;
-        SpcfAbstractEntityType customizedEntityType = GetRegisteredGoodEntityType(CustomizesString);
+        string customizesTypeString = dynamicEntityType.CustomizesTypeString;
+        SpcfAbstractEntityType customizedEntityType = GetRegisteredGoodEntityType(customizesTypeString);
         // Like extends, customizes skips the global dynamic metadata.
         if (customizedEntityType == null  &&  GlobalStaticMetadataRef != null) {
-            customizedEntityType = GlobalStaticMetadataRef.GetRegisteredGoodEntityType(CustomizesString);
+            customizedEntityType = GlobalStaticMetadataRef.GetRegisteredGoodEntityType(customizesTypeString);
         }
         if (customizedEntityType == null) {
-            LogError(dynamicEntityType.SafeDisplayName + " customizes type string '" + CustomizesString + "' does not resolve to an Entity Type");
+            LogError(dynamicEntityType.SafeDisplayName + " customizes type string '" + customizesTypeString + "' does not resolve to an Entity Type");
             return false;
         }
         if (mIsDebugEnabled) {

@@ -27,7 +27,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
         /// </summary>
         private SpcfMetadata mMetadata;
 
-        private SpcfArrayList<SpcfDynamicEntityType> mTypesRequiringDynamicPersistence;
+        private SpcfArrayList<SpcfDynamicEntityType> mDynamicTypesRequiringPostProcessingPersistence;
 
         /// <summary>
         /// Internal, so assembly code can read the list without the one-shot property clearing it.
@@ -50,7 +50,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
             SpcfParamValidator.CheckIsNotNull(logger, "logger", SpcfArchitectureModuleEnum.DataAccess.Id);
             mMetadataReference = metadataReference;
             mMetadata = metadata;
-            mTypesRequiringDynamicPersistence = typesRequiringPostProcessingPersistence;
+            mDynamicTypesRequiringPostProcessingPersistence = typesRequiringPostProcessingPersistence;
             mColumnsRequiringNullingUpdateStatements = columnsRequiringNullingUpdateStatements;
             mColumnsRequiringDefaultingUpdateStatements = columnsRequiringDefaultingUpdateStatements;
             mKindOfCommit = kindOfCommit;
@@ -138,9 +138,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity {
                 // The finally clears the field after the return value is taken, so the first read
                 // returns the list and later reads return null.
                 try {
-                    return mTypesRequiringDynamicPersistence;
+                    return mDynamicTypesRequiringPostProcessingPersistence;
                 } finally {
-                    mTypesRequiringDynamicPersistence = null;
+                    mDynamicTypesRequiringPostProcessingPersistence = null;
                 }
             }
         }

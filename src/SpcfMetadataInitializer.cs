@@ -31,7 +31,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             mRealmCountThreshold = realmCountThreshold;
             // The check interval is half the time to live; for example, a time to live of 600000
             // ms gives a check every 300000 ms.
-            mMetadataAccessCheckInterval = (long) (((double) mRealmScopedDynamicMetadataTimeToLive) *
+            mMetadataAccessCheckInterval = (long) (mRealmScopedDynamicMetadataTimeToLive *
                 SpcfMetadataInitializer.FractionOfTimeToLive);
             mIsVpdEnabled = isVpdEnabled;
             mGlobalStaticMetadata = new SpcfStaticMetadata (mLogger, entityTypes, allowableDataEntityAndDataObjectClassNames,
@@ -40,11 +40,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             mGlobalDynamicMetadata = new SpcfDynamicMetadata (mLogger, mGlobalStaticMetadataRef, null, null,
                 SpcfMetadata.SpcfMetadataKind.GlobalDynamic, false, false, mGlobalDynamicMetadataRef.NextSequenceNumber, null, null,
                 dynamicEntityTypes);
-            // ReSharper disable RedundantCast
-            ((ISpcfDataCollection) SpcfMetadataInitializer.sUnmodifiableEmptyListOfEntityTypes).SetUnmodifiable ();
-            ((ISpcfDataCollection) SpcfMetadataInitializer.sUnmodifiableEmptyListOfDynamicEntityTypes).SetUnmodifiable ();
-            ((ISpcfDataCollection) SpcfMetadataInitializer.sUnmodifiableEmptyListOfDynamicPropertyDefinitions).SetUnmodifiable ();
-            // ReSharper restore RedundantCast
+            SpcfMetadataInitializer.sUnmodifiableEmptyListOfEntityTypes.SetUnmodifiable ();
+            SpcfMetadataInitializer.sUnmodifiableEmptyListOfDynamicEntityTypes.SetUnmodifiable ();
+            SpcfMetadataInitializer.sUnmodifiableEmptyListOfDynamicPropertyDefinitions.SetUnmodifiable ();
             }
 
         #endregion
@@ -453,7 +451,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             ISpcfIterator<SpcfDynamicEntityType> iterator = newOrUpdatedDynamicEntityTypes.Iterator;
             bool hasGlobalMetadataKind = false;
             bool hasRealmScopedMetadataKind = false;
-            iterator = newOrUpdatedDynamicEntityTypes.Iterator;
             while (iterator.HasNext ())
                 {
                 SpcfDynamicEntityType dynamicEntityType = iterator.Next ();
@@ -526,7 +523,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     // return callback for actual update of the global dynamic metadata reference
                     commitCallback = new SpcfMetadataCommitCallback (mGlobalDynamicMetadataRef, globalDynamicMetadata,
                         SpcfMetadataInitializer.sEmptyListOfTypesRequiringPostProcessingPersistence,
-                        sEmptyListOfColumnsRequiringUpdateStatements, sEmptyListOfColumnsRequiringUpdateStatements,
+                        mEmptyListOfColumnsRequiringUpdateStatements, mEmptyListOfColumnsRequiringUpdateStatements,
                         "global dynamic metadata", mLogger);
                     }
                 catch (SpcfInitializationFailureException)
@@ -855,9 +852,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     dynamicallySpecializingTypes.Add (iterator.Next ());
                     }
                 }
-            // ReSharper disable RedundantCast
-            ((ISpcfDataCollection) dynamicallySpecializingTypes).SetUnmodifiable ();
-            // ReSharper restore RedundantCast
+            dynamicallySpecializingTypes.SetUnmodifiable ();
             return dynamicallySpecializingTypes;
             }
 
@@ -986,9 +981,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     customizingTypesClosure.Add (iterator.Next ());
                     }
                 }
-            // ReSharper disable RedundantCast
-            ((ISpcfDataCollection) customizingTypesClosure).SetUnmodifiable ();
-            // ReSharper restore RedundantCast
+            customizingTypesClosure.SetUnmodifiable ();
             return customizingTypesClosure;
             }
 
@@ -1017,27 +1010,25 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 }
             ISpcfDataList<SpcfDynamicPropertyDefinition> customizingPropertyDefinitions = SpcfDataListFactory.CreateInstance<SpcfDynamicPropertyDefinition> ();
             ISpcfIterator<SpcfDynamicPropertyDefinition> iterator = null;
-            ISpcfDataList<SpcfDynamicPropertyDefinition> customizingTypes = GlobalDynamicMetadataRef.GetCustomizingPropertyDefinitions(entityType);
-            if (customizingTypes != null)
+            ISpcfDataList<SpcfDynamicPropertyDefinition> propertyDefinitions = GlobalDynamicMetadataRef.GetCustomizingPropertyDefinitions(entityType);
+            if (propertyDefinitions != null)
                 {
-                iterator = customizingTypes.Iterator;
+                iterator = propertyDefinitions.Iterator;
                 while (iterator.HasNext ())
                     {
                     customizingPropertyDefinitions.Add (iterator.Next ());
                     }
                 }
-            customizingTypes = RealmScopedDynamicMetadataRef.GetCustomizingPropertyDefinitions (entityType);
-            if (customizingTypes != null)
+            propertyDefinitions = RealmScopedDynamicMetadataRef.GetCustomizingPropertyDefinitions (entityType);
+            if (propertyDefinitions != null)
                 {
-                iterator = customizingTypes.Iterator;
+                iterator = propertyDefinitions.Iterator;
                 while (iterator.HasNext ())
                     {
                     customizingPropertyDefinitions.Add (iterator.Next ());
                     }
                 }
-            // ReSharper disable RedundantCast
-            ((ISpcfDataCollection) customizingPropertyDefinitions).SetUnmodifiable ();
-            // ReSharper restore RedundantCast
+            customizingPropertyDefinitions.SetUnmodifiable ();
             return customizingPropertyDefinitions;
             }
 
@@ -1065,27 +1056,25 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 }
             ISpcfDataList<SpcfDynamicPropertyDefinition> customizingPropertyDefinitions = SpcfDataListFactory.CreateInstance<SpcfDynamicPropertyDefinition> ();
             ISpcfIterator<SpcfDynamicPropertyDefinition> iterator = null;
-            ISpcfDataList<SpcfDynamicPropertyDefinition> customizingTypes = GlobalDynamicMetadataRef.GetCustomizingPropertyDefinitionsClosure(entityType);
-            if (customizingTypes != null)
+            ISpcfDataList<SpcfDynamicPropertyDefinition> propertyDefinitions = GlobalDynamicMetadataRef.GetCustomizingPropertyDefinitionsClosure(entityType);
+            if (propertyDefinitions != null)
                 {
-                iterator = customizingTypes.Iterator;
+                iterator = propertyDefinitions.Iterator;
                 while (iterator.HasNext ())
                     {
                     customizingPropertyDefinitions.Add (iterator.Next ());
                     }
                 }
-            customizingTypes = RealmScopedDynamicMetadataRef.GetCustomizingPropertyDefinitionsClosure (entityType);
-            if (customizingTypes != null)
+            propertyDefinitions = RealmScopedDynamicMetadataRef.GetCustomizingPropertyDefinitionsClosure (entityType);
+            if (propertyDefinitions != null)
                 {
-                iterator = customizingTypes.Iterator;
+                iterator = propertyDefinitions.Iterator;
                 while (iterator.HasNext ())
                     {
                     customizingPropertyDefinitions.Add (iterator.Next ());
                     }
                 }
-            // ReSharper disable RedundantCast
-            ((ISpcfDataCollection) customizingPropertyDefinitions).SetUnmodifiable ();
-            // ReSharper restore RedundantCast
+            customizingPropertyDefinitions.SetUnmodifiable ();
             return customizingPropertyDefinitions;
             }
 
@@ -1139,9 +1128,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 {
                 associationsFromList.Add (iterator.Next ());
                 }
-            // ReSharper disable RedundantCast
-            ((ISpcfDataCollection) associationsFromList).SetUnmodifiable ();
-            // ReSharper restore RedundantCast
+            associationsFromList.SetUnmodifiable ();
             return associationsFromList;
             }
 
@@ -1197,9 +1184,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 {
                 typeAssociationsFromList.Add (iterator.Next ());
                 }
-            // ReSharper disable RedundantCast
-            ((ISpcfDataCollection) typeAssociationsFromList).SetUnmodifiable ();
-            // ReSharper restore RedundantCast
+            typeAssociationsFromList.SetUnmodifiable ();
             return typeAssociationsFromList;
             }
 
@@ -1250,9 +1235,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 {
                 associationsToList.Add (iterator.Next ());
                 }
-            // ReSharper disable RedundantCast
-            ((ISpcfDataCollection) associationsToList).SetUnmodifiable ();
-            // ReSharper restore RedundantCast
+            associationsToList.SetUnmodifiable ();
             return associationsToList;
             }
 
@@ -1306,9 +1289,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 {
                 typeAssociationsToList.Add (iterator.Next ());
                 }
-            // ReSharper disable RedundantCast
-            ((ISpcfDataCollection) typeAssociationsToList).SetUnmodifiable ();
-            // ReSharper restore RedundantCast
+            typeAssociationsToList.SetUnmodifiable ();
             return typeAssociationsToList;
             }
 
@@ -1343,7 +1324,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
         private bool mIsVpdEnabled;
 
         private const double FractionOfTimeToLive = 0.5;
-        private long mRealmScopedDymanicMetadataLastCheckTime;
+        private long mRealmScopedDynamicMetadataLastCheckTime;
         private int mRealmCountThreshold = int.MaxValue;
         private long mRealmScopedDynamicMetadataTimeToLive = long.MaxValue;
         private long mMetadataAccessCheckInterval = long.MaxValue;
@@ -1361,7 +1342,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
         // ReSharper disable InconsistentNaming
         // ReSharper disable ArrangeTypeMemberModifiers
-        internal SpcfArrayList<SpcfPair<SpcfDynamicPropertyDefinition, SpcfArrayList<SpcfAbstractEntityType>>> sEmptyListOfColumnsRequiringUpdateStatements = SpcfArrayList<object>.CreateInstance<SpcfPair<SpcfDynamicPropertyDefinition, SpcfArrayList<SpcfAbstractEntityType>>>();
+        internal SpcfArrayList<SpcfPair<SpcfDynamicPropertyDefinition, SpcfArrayList<SpcfAbstractEntityType>>> mEmptyListOfColumnsRequiringUpdateStatements = SpcfArrayList<object>.CreateInstance<SpcfPair<SpcfDynamicPropertyDefinition, SpcfArrayList<SpcfAbstractEntityType>>>();
         // ReSharper restore ArrangeTypeMemberModifiers
         // ReSharper restore InconsistentNaming
 
@@ -1491,7 +1472,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         currentTypes = SpcfDataListFactory.CreateInstance<SpcfAbstractEntityType>();
                         while (typesIterator.HasNext ())
                             {
-                            currentTypes.Add ((SpcfAbstractEntityType)typesIterator.Next ());
+                            currentTypes.Add (typesIterator.Next ());
                             }
                         dependencyOrder.Add (lastType, currentTypes);
                         }
@@ -1590,18 +1571,18 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                                 extendingTypes = SpcfDataListFactory.CreateInstance<SpcfAbstractEntityType> ();
                                 dependencyOrder.Add (type, extendingTypes);
                                 }
-                            SpcfAbstractEntityType extendedType1 = propertyDefinition.DefiningEntityType;
-                            if (!extendingTypes.Contains (extendedType1))
+                            SpcfAbstractEntityType definingEntityType = propertyDefinition.DefiningEntityType;
+                            if (!extendingTypes.Contains (definingEntityType))
                                 {
-                                extendingTypes.Add (extendedType1);
+                                extendingTypes.Add (definingEntityType);
                                 // remove dependencies to upper levels in inheritance hierarchy, to avoid cycles
                                 extendedType = type.Specializes;
                                 while (extendedType != null)
                                     {
                                     extendingTypes = dependencyOrder.GetItem (extendedType);
-                                    if (extendingTypes.Contains (extendedType1))
+                                    if (extendingTypes.Contains (definingEntityType))
                                         {
-                                        extendingTypes.Remove (extendedType1);
+                                        extendingTypes.Remove (definingEntityType);
                                         }
                                     extendedType = extendedType.Specializes;
                                     }
@@ -1611,10 +1592,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                     }
                 // Lists are made unmodifiable only after all edges are added, because the loop
                 // above changes them in place.
-                ISpcfIterator<ISpcfDataList<SpcfAbstractEntityType>> iterator2 = dependencyOrder.ValueList.Iterator;
-                while (iterator2.HasNext ())
+                ISpcfIterator<ISpcfDataList<SpcfAbstractEntityType>> valueListIterator = dependencyOrder.ValueList.Iterator;
+                while (valueListIterator.HasNext ())
                     {
-                    ((ISpcfDataCollection) iterator2.Next ()).SetUnmodifiable ();
+                    valueListIterator.Next ().SetUnmodifiable ();
                     }
                 return dependencyOrder;
                 }
@@ -1652,9 +1633,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         }
                     GenerateClassDependencyOrderList (start, dependencyOrder, dependencyOrderList, 0);
                     }
-                // ReSharper disable RedundantCast
-                ((ISpcfDataCollection) dependencyOrderList).SetUnmodifiable ();
-                // ReSharper restore RedundantCast
+                dependencyOrderList.SetUnmodifiable ();
                 return dependencyOrderList;
                 }
             }
@@ -1698,7 +1677,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 ISpcfIterator<ISpcfDataList<string>> iterator = dependencyOrder.ValueList.Iterator;
                 while (iterator.HasNext ())
                     {
-                    ((ISpcfDataCollection) iterator.Next ()).SetUnmodifiable ();
+                    iterator.Next ().SetUnmodifiable ();
                     }
                 return dependencyOrder;
                 }
@@ -1731,9 +1710,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         }
                     GenerateModelDependencyOrderList (start.FullModelName, dependencyOrder, dependencyOrderList, 0);
                     }
-                // ReSharper disable RedundantCast
-                ((ISpcfDataCollection) dependencyOrderList).SetUnmodifiable ();
-                // ReSharper restore RedundantCast
+                dependencyOrderList.SetUnmodifiable ();
                 return dependencyOrderList;
                 }
             }
@@ -1909,7 +1886,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 ISpcfIterator<ISpcfDataList<string>> valueListIterator = dependencyOrder.ValueList.Iterator;
                 while (valueListIterator.HasNext ())
                     {
-                    ((ISpcfDataCollection) valueListIterator.Next ()).SetUnmodifiable ();
+                    valueListIterator.Next ().SetUnmodifiable ();
                     }
                 return dependencyOrder;
                 }
@@ -1942,9 +1919,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         }
                     GenerateAssemblyDependencyOrderList (start.AssemblyName, dependencyOrder, dependencyOrderList, 0);
                     }
-                // ReSharper disable RedundantCast
-                ((ISpcfDataCollection) dependencyOrderList).SetUnmodifiable ();
-                // ReSharper restore RedundantCast
+                dependencyOrderList.SetUnmodifiable ();
                 return dependencyOrderList;
                 }
             }
@@ -1992,7 +1967,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
             SpcfArrayList<string> realmsToExpire = SpcfArrayList<object>.CreateInstance<string>();
             long currentTime = SpcfCalendar.Now.TimeInMilliseconds;
             int realmCount = mRealmIdsToDynamicMetadataRefs.Size;
-            long nextCheckTime = mRealmScopedDymanicMetadataLastCheckTime + mMetadataAccessCheckInterval;
+            long nextCheckTime = mRealmScopedDynamicMetadataLastCheckTime + mMetadataAccessCheckInterval;
 
             // Expiry runs only when both limits are met: the map holds at least
             // mRealmCountThreshold realms, and a full interval has passed since the last sweep.
@@ -2002,7 +1977,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                 {
                 // The sweep time is recorded before scanning, so the next sweep waits a full
                 // interval even if this one expires nothing.
-                mRealmScopedDymanicMetadataLastCheckTime = currentTime;
+                mRealmScopedDynamicMetadataLastCheckTime = currentTime;
                 ISpcfIterator<string> realmIterator = mRealmIdsToDynamicMetadataRefs.KeyList.Iterator;
                 while (realmIterator.HasNext ())
                     {

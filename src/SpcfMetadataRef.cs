@@ -20,7 +20,6 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		internal SpcfMetadataRef() : 
 				base()
 		{
-			return;
 		}
 		
 		internal SpcfMetadataRef(
@@ -320,10 +319,10 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 				// reference and not across references. The value is returned before the increment,
 				// so the first call yields 0, then 1, and so on; checked arithmetic throws once
 				// int.MaxValue is passed.
-				lock (this.sSequenceNumberUpdateLock)
+				lock (this.mSequenceNumberUpdateLock)
 				{
-					nextSequenceNumber = sNextSequenceNumber;
-					this.sNextSequenceNumber = checked(this.sNextSequenceNumber + 1);
+					nextSequenceNumber = mNextSequenceNumber;
+					this.mNextSequenceNumber = checked(this.mNextSequenceNumber + 1);
 				}
 				
 				return nextSequenceNumber;
@@ -408,9 +407,9 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 		
 		private long mLastAccessTime;
 		
-		private int sNextSequenceNumber;
+		private int mNextSequenceNumber;
 		
-		private readonly object sSequenceNumberUpdateLock = new Object();
+		private readonly object mSequenceNumberUpdateLock = new Object();
 		
 		private bool mWasCleared;
 	}

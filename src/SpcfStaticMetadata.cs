@@ -180,7 +180,7 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
 
             // Testing is enabled exactly when a test assembly name was supplied; an empty string
             // still counts as enabled.
-            mTestModeEnabled = !(mTestAssembly == null);
+            mTestModeEnabled = mTestAssembly != null;
 
             // Prepare the newly loaded Entity Types
             ISpcfIterator<SpcfEntityType> entityTypesIter = entityTypes.Iterator;
@@ -1317,24 +1317,24 @@ namespace Intuit.Jalrato.Foundations.Subsystem.DataAccess.Entity
                         // exception propagates out of InitializeMetadata.
                         entityType.ValidatePropertyIds();
                     }
-                    catch (SpcfModelConstraintException m)
+                    catch (SpcfModelConstraintException ex)
                     {
-                        LogError(null, m);
+                        LogError(null, ex);
                         checkOk = false;
                     }
-                    catch (SpcfMetadataInconsistencyException t)
+                    catch (SpcfMetadataInconsistencyException ex)
                     {
-                        LogError(null, t);
+                        LogError(null, ex);
                         checkOk = false;
                     }
-                    catch (SpcfDuplicatePropertyException u)
+                    catch (SpcfDuplicatePropertyException ex)
                     {
-                        LogError(null, u);
+                        LogError(null, ex);
                         checkOk = false;
                     }
-                    catch (SpcfTypeMismatchException e)
+                    catch (SpcfTypeMismatchException ex)
                     {
-                        LogError(null, e);
+                        LogError(null, ex);
                         checkOk = false;
                     }
 
